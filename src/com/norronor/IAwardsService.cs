@@ -1,0 +1,9 @@
+namespace com.norronor
+{
+    public interface IAwardsService
+    {
+        void ShowAward(uint awardId);
+        void GiveAward(uint awardId);
+        void HasAward(uint awardId);
+    }
+}
