@@ -459,7 +459,7 @@ public class TR3_Achievements : MonoBehaviour
 				Bonus component = array[i].GetComponent<Bonus>();
 				// Only BONUS1 pickups count toward the challenge. OnPostInit is sent first so that
 				// TrackPosition is valid before sorting.
-				if (component.bonusType == Bonus.BonusType.BONUS1)
+				if (component.bonusType == Bonus.BonusType.MONEY)
 				{
 					VehicleTrackData component2 = array[i].GetComponent<VehicleTrackData>();
 					component2.SendMessage("OnPostInit");

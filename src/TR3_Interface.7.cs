@@ -7,7 +7,6 @@ using pumpkin.events;
 using pumpkin.geom;
 using pumpkin.utils;
 using pumpkin.external;
-using MiniclipAPIManager;
 using SBS.Core;
 using SBS.Events;
 using SBS.Math;
@@ -65,12 +64,12 @@ public partial class TR3_Interface : FiniteStateMachine {
 		//Create flyer movie clip list
 		flyiersList = new List<MovieClip>();
 		
-		// Mimimiclip logo click
-		mcMiniclipLogo = mcIngame.getChildByName<MovieClip>("mcMiniclipLogo");
+		// Norronor logo click
+		mcNorronorLogo = mcIngame.getChildByName<MovieClip>("mcNorronorLogo");
 		
 		// The guard stops a second click handler being added when the page is entered again.
-		if(!mcMiniclipLogo.hasEventListener(MouseEvent.CLICK))
-	   		mcMiniclipLogo.addEventListener(MouseEvent.CLICK, OnOffgameBtnsClick);
+		if(!mcNorronorLogo.hasEventListener(MouseEvent.CLICK))
+	   		mcNorronorLogo.addEventListener(MouseEvent.CLICK, OnOffgameBtnsClick);
 		
 		//=============================================================================
 		// ACHIEVEMENT
@@ -526,16 +525,16 @@ public partial class TR3_Interface : FiniteStateMachine {
 		
 		// Each race button locks input before asking the managers object for highscores, so a
 		// second click can't send another request.
-		case "mcRace1": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new HighscoreData(1, "Race 1"))); break;
-		case "mcRace2": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new HighscoreData(2, "Race 2"))); break;
-		case "mcRace3": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new HighscoreData(3, "Race 3"))); break;
-		case "mcRace4": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new HighscoreData(4, "Race 4"))); break;
-		case "mcRace5": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new HighscoreData(5, "Race 5"))); break;
-		case "mcRace6": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new HighscoreData(6, "Race 6"))); break;
-		case "mcRace7": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new HighscoreData(7, "Race 7"))); break;
-		case "mcRace8": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new HighscoreData(8, "Race 8"))); break;
-		case "mcRace9": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new HighscoreData(9, "Race 9"))); break;
-		case "mcRace10": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new HighscoreData(10, "Race 10"))); break;
+		case "mcRace1": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new NorronorAPIManager.HighscoreData(1, "Race 1"))); break;
+		case "mcRace2": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new NorronorAPIManager.HighscoreData(2, "Race 2"))); break;
+		case "mcRace3": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new NorronorAPIManager.HighscoreData(3, "Race 3"))); break;
+		case "mcRace4": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new NorronorAPIManager.HighscoreData(4, "Race 4"))); break;
+		case "mcRace5": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new NorronorAPIManager.HighscoreData(5, "Race 5"))); break;
+		case "mcRace6": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new NorronorAPIManager.HighscoreData(6, "Race 6"))); break;
+		case "mcRace7": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new NorronorAPIManager.HighscoreData(7, "Race 7"))); break;
+		case "mcRace8": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new NorronorAPIManager.HighscoreData(8, "Race 8"))); break;
+		case "mcRace9": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new NorronorAPIManager.HighscoreData(9, "Race 9"))); break;
+		case "mcRace10": LockInput(); GameObject.FindGameObjectWithTag("GameManagers").SendMessage("ShowHighscores", (new NorronorAPIManager.HighscoreData(10, "Race 10"))); break;
 		}
 	}
 	

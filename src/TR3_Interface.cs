@@ -614,7 +614,7 @@ public partial class TR3_Interface : FiniteStateMachine {
 
                 // btGoSee acts on the kind of unlock that was last shown. For any other popup type
                 // it does nothing and leaves the popup open.
-                if(UnlockPopupType.Car == unlockPopupType) {
+                if(UnlockPopupType.CarUnlocked == unlockPopupType) {
                     HideCarUnlockedPopup();
                     LoadGarage();
                 }

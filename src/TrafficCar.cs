@@ -518,7 +518,7 @@ public class TrafficCar : MonoBehaviour
         var lookAheadSpeedFactor = this.lookAheadSpeedFactor;
         // On curve tokens the look-ahead shrinks to 30% of the base distance and 10% of the speed
         // factor, so the aim point stays on the bend instead of cutting across it.
-        if (trackData.Token.type == Token.TokenType.CURVE)
+        if (trackData.Token.type == Token.TokenType.Curve)
         {
             lookAheadDistance *= 0.3f;
             lookAheadSpeedFactor *= 0.1f;

@@ -15,4 +15,11 @@ namespace com.norronor
     {
         StateMachine StateMachine { get; }
     }
+
+    /// <summary>
+    /// The machine an IStateable exposes. Nothing in the game drives one yet, so it holds nothing.
+    /// </summary>
+    public class StateMachine
+    {
+    }
 }
