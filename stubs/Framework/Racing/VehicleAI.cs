@@ -58,7 +58,8 @@ public class VehicleAIBase : VehicleInputs
 	public void Drive(VehiclePhysicsBase car, float dt)
 	{
 		float v = car.CurrentSpeed;
-		Vector3 fwd = transform.forward;
+		// aim the direction of travel (heading plus slip) at the target
+		Vector3 fwd = v > 3f ? (Vector3)car.Velocity : transform.forward;
 		fwd.y = 0f;
 		fwd.Normalize();
 		Vector3 to = targetPosition - transform.position;

@@ -19,7 +19,7 @@ namespace DALTETEC.Racing
 		public float reverseSpeedKmh = 30f;
 		public float maxSteerAngle = 35f;		// degrees at walking pace; shrinks with speed
 		public float maxLateralAcceleration = 25f;
-		public float lateralGrip = 12f;			// 1/s: how fast sideways speed dies out
+		public float lateralGrip = 20f;			// 1/s: how fast sideways speed dies out
 		public float steerSpeed = 4f;			// steering travel per second
 		public float wheelBase = 2.6f, trackWidth = 1.6f, wheelRadius = 0.35f;
 		public float groundOffset = 0.5f;		// height of the transform above the road surface
@@ -160,8 +160,9 @@ namespace DALTETEC.Racing
 					yaw = steer * MaxYawRate(fs) * Mathf.Sign(fs);
 			}
 			forwardSpeed = fs;
-			// the velocity stays in the old heading's frame: turning makes the sideways speed the grip removes
-			Vel = fwd * fs + right * ls;
+			// the velocity stays in the old heading's frame: turning makes the sideways speed the grip removes;
+			// upward it cancels the rigidbody's gravity of this step
+			Vel = fwd * fs + right * ls + Vector3.up * (body != null && body.useGravity ? -Physics.gravity.y * dt : 0f);
 
 			// heading: the model's yaw; a spin the body got from outside (hits, torques) is left to the rigidbody
 			// and dies out; the car is kept level
