@@ -11,6 +11,8 @@ public static partial class Scenes
 	{
 		EngineHost.RegisterScene("startup", Startup);
 		EngineHost.RegisterScene("empty_scene", EmptyScene);
+		RegisterGarage();
+		for (int i = 1; i <= 10; i++) EngineHost.RegisterScene("level_" + i, Level);
 	}
 
 	// The persistent managers under the startup scene's level root; the interface takes their container

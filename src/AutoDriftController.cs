@@ -134,7 +134,7 @@ public class AutoDriftController : MonoBehaviour
         
         if (msgListener != null)
         {
-            msgListener.SendMessage("OnEndAutoDrift", SendMessageOptions.DontRequireReceiver);
+            msgListener.BroadcastMessage("OnEndAutoDrift", SendMessageOptions.DontRequireReceiver);
         }
     }
 

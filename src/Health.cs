@@ -132,7 +132,7 @@ public class Health: MonoBehaviour {
 					shakeMagnitude = 0.1f;
 				}
 				
-				GameCamera.ShakeData sd = new GameCamera.ShakeData(TimeManager.Instance.MasterSource.TotalTime, shakeMagnitude, shakeTime, true);
+				GameCamera.ShakeData sd = new GameCamera.ShakeData(TimeManager.Instance.MasterSource.TotalTime, shakeTime, shakeMagnitude, true);
 				GameCamera.Instance.StartShake(sd);
 			}
 			

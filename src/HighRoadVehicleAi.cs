@@ -148,15 +148,14 @@ public class HighRoadVehicleAi : MonoBehaviour {
 		// Se macchina davanti è bloccata, traverso in sola evasione
 		else if( (bRightTaken) && (nearestLine > -0.75f)){
 			bLeft = (null == goF) ? true : fcF.TrackPosition - trackData.TrackPosition > 10;
-			// When both sides are occupied we evade away from the closer one; fcL is read here
-			// even if no left neighbour exists.
-			if( goR && (Mathf.Abs(fcR.Trasversal - trackData.Trasversal) < Mathf.Abs(fcL.Trasversal - trackData.Trasversal)) ){
+			// With a neighbour on each side, a right one nearer than the left one cancels the move.
+			if( goL && (Mathf.Abs(fcR.Trasversal - trackData.Trasversal) < Mathf.Abs(fcL.Trasversal - trackData.Trasversal)) ){
 				bLeft = false;
 			}
 		}
 		else if( (bLeftTaken) && (nearestLine < 0.75f) && (!bRightTaken) && (null == goF) ){
 			bRight = (null == goF) ? true : fcF.TrackPosition - trackData.TrackPosition > 10;
-			if( goL && (Mathf.Abs(fcL.Trasversal - trackData.Trasversal) < Mathf.Abs(fcR.Trasversal - trackData.Trasversal)) ){
+			if( goR && (Mathf.Abs(fcL.Trasversal - trackData.Trasversal) < Mathf.Abs(fcR.Trasversal - trackData.Trasversal)) ){
 				bRight = false;
 			}
 		}

@@ -194,6 +194,7 @@ public partial class TR3_Interface : FiniteStateMachine {
                 mcLangFlags.removeAllEventListeners(MouseEvent.MOUSE_LEAVE);
                 break;
         }
+        firstTimeInStartPage = false;
 	}
 	#endregion
 

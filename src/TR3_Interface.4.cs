@@ -170,9 +170,8 @@ public partial class TR3_Interface : FiniteStateMachine {
 	{
 		UpdateFade();
 
-		// Space advances only while Continue is visible, which requires enough stars for the shown
-		// car.
-		if (Input.GetKeyDown(KeyCode.Space) && btContinue.visible) {
+		// Space advances only while Continue takes clicks: a car without enough stars ghosts it.
+		if (Input.GetKeyDown(KeyCode.Space) && btContinue.mouseEnabled) {
 			State = ChooseRace;
 		}
 	}
@@ -316,6 +315,7 @@ public partial class TR3_Interface : FiniteStateMachine {
 		tfTotalScoreLabel = mcRewardAnim.getChildByName<MovieClip>("mcRewTotalScore").getChildByName<TextField>("tfTotalScoreLabel");
 		tfTotalScore = mcRewardAnim.getChildByName<MovieClip>("mcRewTotalScore").getChildByName<TextField>("tfTotalScore");
 		tfAchievLabel = mcRewardAnim.getChildByName<MovieClip>("mcRewAchievementsTitle").getChildByName<TextField>("tfAchievLabel");
+		tfBonusScoreLabel = mcRewardAnim.getChildByName<MovieClip>("mcRewDatas").getChildByName<TextField>("tfBonusScoreLabel");
 
 		tfNewLook = mcPopupOffgame.getChildByName<TextField>("tfNewLook");
 		

@@ -46,6 +46,7 @@ public class TrafficManager : MonoBehaviour
     protected List<TrackBranch> trafficBranches = new List<TrackBranch>();
 	
     protected bool started = false;
+    protected bool startCarsSpawned = false;
     protected bool spawnEnabled = false;
     protected int activeCarsCount = 0;
 
@@ -209,15 +210,15 @@ public class TrafficManager : MonoBehaviour
             return;
         }
 
-        // Spawns the initial cars once on the first started frame. Each call still needs a valid
-        // branch, so fewer cars may appear.
-        if (carsOnStart > 0)
+        // Spawns the initial cars once on the first started frame, and again after a restart. Each
+        // call still needs a valid branch, so fewer cars may appear.
+        if (!startCarsSpawned)
         {
             for (int i = 0; i < carsOnStart; ++i)
             {
                 SpawnCar();
             }
-            carsOnStart = 0;
+            startCarsSpawned = true;
         }
     }
 
@@ -288,8 +289,8 @@ public class TrafficManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns every car to the pool and stops spawning until OnStartRace. activeCarsCount is reset
-    /// directly to match.
+    /// Returns every car to the pool, has the start cars placed again and stops timed spawning until
+    /// OnStartRace. activeCarsCount is reset directly to match.
     /// </summary>
     private void OnRestart()
     {
@@ -308,6 +309,7 @@ public class TrafficManager : MonoBehaviour
         }
 
         activeCarsCount = 0;
+        startCarsSpawned = false;
     }
 
     void IsPlayerAiEnabled(bool flag){}

@@ -80,10 +80,10 @@ public class VehicleCollisionsManager : MonoBehaviour {
 					percentThis = 1.0f;
 				} else if (sumDiffOther < 0.0f) {
 					percentOther = 1.0f;
-				} else {
+				} else if (sumDiffThis + sumDiffOther > 0.0f) {
 					// The share is inverted, so the car driving harder into the contact gets less
 					// damage. For example, sums of 3 and 1 give this 0.25 and the other 0.75. If
-					// both sums are 0, 0/0 is NaN, which Clamp passes through.
+					// neither drove into the contact, neither takes damage.
 					percentThis = Mathf.Clamp(1.0f - sumDiffThis / (sumDiffThis + sumDiffOther), 0.0f, 1.0f);
 					percentOther = Mathf.Clamp(1.0f - sumDiffOther / (sumDiffThis + sumDiffOther), 0.0f, 1.0f);
 				}

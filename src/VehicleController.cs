@@ -260,7 +260,8 @@ public class VehicleController : MonoBehaviour
         if(isEliminated)
             return;
         Debug.Log("VEHICLECONTROLLER OnElimination " + gameObject.name);
-    	LevelRoot.Instance.BroadcastMessage("OnOpponentElimination", gameObject.transform.parent.name);
+        if(isOpponent)
+    	    LevelRoot.Instance.BroadcastMessage("OnOpponentElimination", gameObject.transform.parent.name);
 
     	isEliminated = true;
 
@@ -313,7 +314,9 @@ public class VehicleController : MonoBehaviour
     /// </summary>
     private void OnRestart()
     {
+        isEliminated = false;
         ResetToStart();
+        transform.parent.BroadcastMessage("Resurrect", SendMessageOptions.DontRequireReceiver);
         vehicleTrackData.SendMessage("OnPostInit");
         OnInitRace();
     }

@@ -1,8 +1,9 @@
 // Replacement for the studio framework: TimeManager (the game clock), TimeSource and RallentyManager (slow motion).
 // TimeManager.Instance is the TimeManager component found in the scene (the CoreManagers object may carry it),
 // else one created on first use on a DontDestroyOnLoad GameObject "TimeManager". Its Update advances the
-// master source by Time.deltaTime x TimeMultiplier unless paused; its LateUpdate ticks the state machines
-// that are in manualUpdate mode (see FiniteStateMachine).
+// master source by Time.deltaTime unless paused; its LateUpdate ticks the state machines that are in
+// manualUpdate mode (see FiniteStateMachine). The master source is the game's clock: pausing it and its
+// TimeMultiplier (slow motion) set Time.timeScale, so the physics stops or slows with it.
 using UnityEngine;
 
 public class TimeSource
@@ -17,14 +18,17 @@ public class TimeSource
 	public float TotalTime { get { return totalTime; } }
 	public float DeltaTime { get { return deltaTime; } }
 	public bool IsPaused { get { return paused; } }
-	public float TimeMultiplier { get { return multiplier; } set { multiplier = value < 0f ? 0f : value; } }
+	public float TimeMultiplier { get { return multiplier; } set { multiplier = value < 0f ? 0f : value; Apply(); } }
 
-	public void Pause() { paused = true; deltaTime = 0f; }
-	public void Resume() { paused = false; }
+	public void Pause() { paused = true; deltaTime = 0f; Apply(); }
+	public void Resume() { paused = false; Apply(); }
 
-	public void Advance(float realDelta)
+	void Apply() { Time.timeScale = paused ? 0f : multiplier; }
+
+	// gameDelta: Time.deltaTime, already scaled by the multiplier through Time.timeScale
+	public void Advance(float gameDelta)
 	{
-		deltaTime = paused ? 0f : realDelta * multiplier;
+		deltaTime = paused ? 0f : gameDelta;
 		totalTime += deltaTime;
 	}
 }

@@ -1,0 +1,61 @@
+// Starts a career race as a player does (start page, garage, choose race: the level loads and its page opens)
+// and reaches into the level the host built: the game manager, the player's car, the rivals.
+using System;
+using UnityEngine;
+
+public class RaceRun : GameRun
+{
+	// Race `level` (0-based) of a career saved with these "key=value" PlayerPrefs; the tutorial was seen unless asked.
+	public RaceRun(int level = 0, bool tutorialSeen = true, params string[] prefs)
+		: base(MenuTests.Prefs(Join(prefs, "cl=" + level, "tutorialShown=" + (tutorialSeen ? 1 : 0))))
+	{
+		if (level == 0)
+			Do("click btPlaySP", "wait 1", "click btContinue");
+		else
+			Do("click btContinueSP");
+		Until(() => Application.loadedLevelName.StartsWith("level_") && Manager.GameState == TR3_GameManager.GameStates.Show, 10f);
+	}
+
+	static string[] Join(string[] prefs, params string[] more)
+	{
+		string[] all = new string[prefs.Length + more.Length];
+		prefs.CopyTo(all, 0);
+		more.CopyTo(all, prefs.Length);
+		return all;
+	}
+
+	public static TR3_GameManager Manager { get { return GameObject.FindGameObjectWithTag("GameManagers").GetComponent<TR3_GameManager>(); } }
+	public static GameObject Player { get { return GameObject.FindGameObjectWithTag("Player").transform.Find("veh_chassis_rb").gameObject; } }
+	public static VehiclePhysics Physics { get { return Player.GetComponent<VehiclePhysics>(); } }
+	public static float TrackPos { get { return Player.GetComponent<VehicleTrackData>().TrackPosition; } }
+
+	// Runs frames until the condition holds; false if `seconds` of game time pass first.
+	public bool Until(Func<bool> condition, float seconds)
+	{
+		for (int i = 0; i * EngineHost.FrameTime < seconds; i++)
+		{
+			if (condition())
+				return true;
+			EngineHost.Frame();
+		}
+		return condition();
+	}
+
+	// Runs until GO: the race clock runs and the keyboard drives.
+	public void UntilGo()
+	{
+		Until(() => Manager.GameState == TR3_GameManager.GameStates.Race, 20f);
+	}
+
+	// Puts a car at a track position on its lane, facing along the road at the speed it had.
+	public static void Place(GameObject chassis, float trackPos)
+	{
+		VehicleTrackData data = chassis.GetComponent<VehicleTrackData>();
+		Quaternion rot;
+		Vector3 pos = Scenes.OnTrack(trackPos, data.Trasversal, out rot);
+		Rigidbody body = chassis.GetComponent<Rigidbody>();
+		chassis.transform.position = pos + Vector3.up * 0.5f;
+		chassis.transform.rotation = rot;
+		body.velocity = rot * Vector3.forward * body.velocity.magnitude;
+	}
+}

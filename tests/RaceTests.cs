@@ -1,0 +1,205 @@
+// The race jobs, one test each, played through the host's level set-up: level start, countdown, driving, finish,
+// pause popup, challenges; then the rules they rest on: how a race ends, the score, the challenges' judgement.
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+public class RaceTests
+{
+	static GameObject Rival(int n) { return GameObject.Find("Opponent_" + n).transform.Find("veh_chassis_rb").gameObject; }
+
+	// The three speed digits the HUD shows.
+	static int HudSpeed(string screen)
+	{
+		string digits = "";
+		for (int i = 1; i <= 3; i++)
+			digits += Regex.Match(screen, "tfSpeed" + i + " \"(.)\"").Groups[1].Value;
+		return int.Parse(digits.Trim());
+	}
+
+	// Drives on at this speed from a little before the finish line (a teleport: the race is 2.5 km).
+	static void CrossTheLine(RaceRun race, GameObject chassis, float trackPos = 2640f)
+	{
+		chassis.GetComponent<Rigidbody>().velocity = Vector3.forward * 40f;
+		RaceRun.Place(chassis, trackPos);
+		race.Until(() => RaceRun.Manager.GameState != TR3_GameManager.GameStates.Race, 2f);
+	}
+
+	[Fact]
+	public void LevelStartShowsTheHudWithTheTutorialOnceThenTheChallenges()
+	{
+		using (RaceRun race = new RaceRun(0, false))
+		{
+			string screen = race.Screen();
+			Assert.Equal("level_1", Application.loadedLevelName);
+			Assert.Contains("tfHelp1 \"Arrow keys: drive and steer\"", screen);
+			Assert.DoesNotContain("mcTime", screen);
+			race.Until(() => race.Screen().Contains("mcTime"), 5f);
+			screen = race.Screen();
+			foreach (string shown in new string[] { "tfLevel \"Race 1\"", "tfScore \"0\"", "tfPos \"1\"", "tfPosLetters \"st\"", "tfTime \"00:00.00\"",
+				"tfSpeedLabel \"Km/h\"", "mcProgressBar", "[mcCheckpointClass] #19", "[mcCheckpointClass] #39", "[mcCheckpointClass] #62",
+				"[mcCheckpointClass] #82", "[mcSpeedTrapClass] #31", "mcAchievIcon1 ach_pos", "mcAchievIcon2 ach_time", "mcAchievIcon3 ach_speed" })
+				Assert.Contains(shown, screen);
+			Assert.Equal(5, Regex.Matches(screen, "mcOpponentCheckClass").Count);
+			race.Do("wait 4");
+			Assert.DoesNotContain("mcPopupTutorial", race.Screen());
+			Assert.True(MenuTests.Ui.PlayerData.TutorialHasBeenShown);
+			Assert.Empty(EngineHost.Errors);
+		}
+		using (RaceRun race = new RaceRun(1))
+		{
+			Assert.DoesNotContain("mcPopupTutorial", race.Screen());
+			Assert.True(race.Until(() => race.Screen().Contains("mcAchievIcoSvolazzAnim stop"), 3f));
+			Assert.Contains("mcAchievIcon2 ach_bonus", race.Screen());
+		}
+	}
+
+	[Fact]
+	public void CountdownDrivesTheCarsToTheGridThenReadyGoHandsOverTheKeyboard()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			Assert.False(RaceRun.Player.GetComponent<PlayerKeyboardInputs>().enabled);
+			Assert.True(race.Until(() => race.Screen().Contains("tfLabel \"READY\""), 10f));
+			float ready = Time.time;
+			foreach (AiOnStart car in Object.FindObjectsOfType(typeof(AiOnStart)))
+			{
+				Assert.True(car.reached);
+				Assert.InRange(car.GetComponent<VehicleTrackData>().TrackPosition, 97.7f, 97.9f);
+			}
+			Assert.Equal(TR3_GameManager.GameStates.Show, RaceRun.Manager.GameState);
+			Assert.True(race.Until(() => race.Screen().Contains("tfLabel \"GO!\""), 3f));
+			Assert.InRange(Time.time - ready, 1.45f, 1.55f);
+			Assert.Equal(TR3_GameManager.GameStates.Race, RaceRun.Manager.GameState);
+			Assert.True(RaceRun.Player.GetComponent<PlayerKeyboardInputs>().enabled);
+			Assert.False(RaceRun.Player.GetComponent<VehicleAIBase>().enabled);
+			Assert.True(Rival(1).GetComponent<HighRoadVehicleAi>().enabled);
+			race.Do("wait 2");
+			Assert.True(Rival(1).GetComponent<VehiclePhysics>().Speed > 10f);
+			Assert.True(RaceRun.Physics.Speed < 1f);
+		}
+	}
+
+	[Fact]
+	public void ArrowsDriveTheCarWithSpeedPositionAndProgressOnTheHudAndAWrongWayFlyer()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			race.Do("hold UpArrow", "wait 3");
+			string screen = race.Screen();
+			Assert.InRange(HudSpeed(screen), 70, 90);
+			Assert.Equal((int)(RaceRun.Physics.Speed * 3.6f), HudSpeed(screen));
+			Assert.Contains("tfPos \"" + RaceRun.Player.GetComponent<VehicleRaceData>().Position + "\"", screen);
+			Assert.Contains("[mcPlayerCheckClass] #" + (int)(RaceRun.Manager.GetPlayerTrackPerc() * 200), screen);
+			Assert.True(RaceRun.TrackPos > 120f);
+			float across = RaceRun.Player.GetComponent<VehicleTrackData>().Trasversal;
+			race.Do("release UpArrow", "hold LeftArrow", "wait 0.5");
+			Assert.True(RaceRun.Player.GetComponent<VehicleTrackData>().Trasversal < across - 0.2f);
+			Assert.DoesNotContain("WRONG WAY!", race.Screen());
+			race.Do("wait 2.5");
+			Assert.Contains("tfLabel \"WRONG WAY!\"", race.Screen());
+			race.Do("wait 2.5", "release LeftArrow");
+			Assert.DoesNotContain("WRONG WAY!", race.Screen());
+		}
+	}
+
+	[Fact]
+	public void FinishingFirstOpensTheRewardPageAndSavesTheCareer()
+	{
+		using (RaceRun race = new RaceRun(1, true, "ts=500"))
+		{
+			race.UntilGo();
+			CrossTheLine(race, RaceRun.Player);
+			Assert.Equal(TR3_GameManager.GameOverTypes.Finished, RaceRun.Manager.GameOverType);
+			Assert.Equal(TR3_GameManager.GameStates.EndGood, RaceRun.Manager.GameState);
+			Assert.True(RaceRun.Player.GetComponent<VehicleAIBase>().enabled);
+			race.Do("wait 6");
+			string screen = race.Screen();
+			Assert.Equal("empty_scene", Application.loadedLevelName);
+			Assert.Contains("mcPopupOffgame reward", screen);
+			Assert.Contains("tfLevelLabel \"Race 2 completed!\"", screen);
+			Assert.Contains("tfTimeValue \"00:00.", screen);
+			Assert.Equal(2, PlayerPrefs.GetInt("cl", 0));
+			Assert.True(PlayerPrefs.GetInt("ts", 0) > 500);
+			race.Do("wait 6");
+			Assert.Contains("btRewardContinue up", race.Screen());
+			race.Do("click btRewardContinue");
+			Assert.Contains("mcLevel3", race.Screen());
+		}
+		using (RaceRun race = new RaceRun(9))
+		{
+			race.UntilGo();
+			CrossTheLine(race, RaceRun.Player);
+			race.Do("wait 12", "click btRewardContinue");
+			Assert.Contains("mcPopupOffgame finalreward", race.Screen());
+		}
+	}
+
+	[Fact]
+	public void PausePopupResumesRestartsAndQuits()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			race.Do("hold UpArrow", "wait 2", "key P");
+			Assert.Contains("tfPopup \"PAUSED\"", race.Screen());
+			float time = RaceRun.Manager.GameplayTime, at = RaceRun.TrackPos;
+			race.Do("wait 1");
+			Assert.Equal(time, RaceRun.Manager.GameplayTime);
+			Assert.Equal(at, RaceRun.TrackPos);
+			race.Do("key P", "wait 1");
+			Assert.DoesNotContain("PAUSED", race.Screen());
+			Assert.True(RaceRun.TrackPos > at + 10f);
+			race.Do("click btPause", "click btPlayPopup", "wait 0.5");
+			Assert.True(RaceRun.Manager.GameplayTime > time + 1.4f);
+			race.Do("click btPause", "click btRestart");
+			Assert.Contains("tfPopup \"Are you sure?\"", race.Screen());
+			race.Do("click btNo");
+			Assert.Contains("tfPopup \"PAUSED\"", race.Screen());
+			race.Do("click btRestart", "click btYes", "release UpArrow", "wait 0.5");
+			Assert.Equal(TR3_GameManager.GameStates.Show, RaceRun.Manager.GameState);
+			Assert.True(RaceRun.TrackPos < Scenes.StartTrackPos);
+			race.UntilGo();
+			Assert.InRange(RaceRun.Manager.GameplayTime, 0f, 0.1f);
+			race.Do("click btQuit");
+			Assert.Contains("tfPopup \"Are you sure?\"", race.Screen());
+			race.Do("click btYes", "wait 1");
+			Assert.Equal(TR3_GameManager.GameOverTypes.Quit, RaceRun.Manager.GameOverType);
+			Assert.Contains("btPlaySP", race.Screen());
+		}
+	}
+
+	[Fact]
+	public void ChallengesAreJudgedAtTheEndAndTheStarsKept()
+	{
+		string prefs;
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			race.Do("hold UpArrow", "wait 1");
+			CrossTheLine(race, RaceRun.Player);
+			race.Do("wait 3.7");
+			TR3_Achievements challenges = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<TR3_Achievements>();
+			Assert.False(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.ARRIVE_FIRST));
+			race.Do("wait 0.1");
+			Assert.True(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.ARRIVE_FIRST));
+			Assert.True(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.TIME_LIMIT));
+			Assert.False(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.SPEEDTRAP));
+			Assert.Contains("mcStar1 on", race.Screen());
+			race.Do("wait 3");
+			Assert.Equal(1, PlayerPrefs.GetInt("lev1_ARRIVE_FIRST", 0));
+			Assert.Equal(1, PlayerPrefs.GetInt("lev1_TIME_LIMIT", 0));
+			Assert.Equal(0, PlayerPrefs.GetInt("lev1_SPEEDTRAP", 1));
+			Assert.Equal(2, PlayerPrefs.GetInt("stars", 0));
+			prefs = PlayerPrefs.FilePath;
+		}
+		using (GameRun game = new GameRun(prefs))
+		{
+			TR3_Achievements challenges = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<TR3_Achievements>();
+			Assert.Equal(2, challenges.Stars);
+			Assert.True(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.TIME_LIMIT));
+			Assert.False(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.SPEEDTRAP));
+		}
+	}
+}
