@@ -80,7 +80,7 @@ public static partial class Scenes
 		for (int i = 0; i < 15; i++)
 		{
 			// 12 money pickups every 150 m from 200 m, turbo pickups at 725, 1325 and 2075 m, on the lanes
-			float s = i < 12 ? 200f + 150f * i : 725f + 600f * (i - 12) + (i == 14 ? 150f : 0f);
+			float s = i < 12 ? 200f + 150f * i : new float[] { 725f, 1325f, 2075f }[i - 12];
 			GameObject bonus = Marker(track, (i < 12 ? "BonusMoney" : "BonusTurbo") + i, s, i % 2 == 0 ? 0.25f : -0.25f);
 			bonus.tag = "bonuses";
 			bonus.transform.position += Vector3.up;
@@ -90,8 +90,8 @@ public static partial class Scenes
 
 		GameObject player = Car(root, "Player", "Player", playerGridSlot);
 		List<GameObject> rivals = new List<GameObject>();
-		for (int i = 0, slot = 0; i < 5; i++, slot++)
-			rivals.Add(Car(root, "Opponent_" + (i + 1), "Opponent", slot == playerGridSlot ? ++slot : slot));
+		for (int i = 0; i < 5; i++)
+			rivals.Add(Car(root, "Opponent_" + (i + 1), "Opponent", i < playerGridSlot ? i : i + 1));
 
 		// Components are added once every object exists (their Awake runs after the set-up, as on a scene load).
 		root.AddComponent<LevelRoot>();
@@ -131,6 +131,7 @@ public static partial class Scenes
 
 		managers.AddComponent<RallentyManager>();
 		managers.AddComponent<VehicleCollisionsManager>();
+		managers.AddComponent<CheatsManager>();
 		TrafficManager traffic = managers.AddComponent<TrafficManager>();
 		traffic.carPrefabs = new TrafficCar[] { TrafficTemplate("TrafficCar1", 4.4f), TrafficTemplate("TrafficCar2", 4.8f), TrafficTemplate("TrafficCar5", 8f) };
 		AiBalancerData balancer = managers.AddComponent<AiBalancerData>();
@@ -183,12 +184,12 @@ public static partial class Scenes
 		return go;
 	}
 
-	// A placeholder prefab: an object with a particle system (smoke, debris, explosions) or nothing else.
-	static GameObject Fx(string name, bool particles = true)
+	// A placeholder prefab with a particle system (smoke, debris, explosions).
+	static GameObject Fx(string name)
 	{
 		GameObject fx;
 		if (!prefabs.TryGetValue(name, out fx))
-			prefabs[name] = fx = EngineHost.Prefab(name, go => { if (particles) go.AddComponent<ParticleSystem>(); });
+			prefabs[name] = fx = EngineHost.Prefab(name, go => go.AddComponent<ParticleSystem>());
 		return fx;
 	}
 
@@ -260,6 +261,14 @@ public static partial class Scenes
 				wheel.particleSystems = new GameObject[] { Fx("fx_dirt"), Fx("fx_tyre_smoke"), Fx("fx_snow") };
 			}
 			gfx.Find("chassis_gfx").gameObject.AddComponent<PlacerOnGround>();
+			// The body paint reflects the sky (EnvShiftController turns it); its damaged copies (CarMaterials) keep the paint's shader.
+			Material paint = new Material(Shader.Find("Reflective/Bumped Specular RC")) { name = "car_paint" };
+			paint.SetTexture("_Cube", new Cubemap { name = "sky" });
+			gfx.Find("chassis_gfx").GetComponent<MeshRenderer>().sharedMaterial = paint;
+			CarMaterials materials = car.AddComponent<CarMaterials>();
+			materials.damagedShader = paint.shader;
+			materials.damagedTexture = new Texture { name = "car_damage" };
+			car.AddComponent<EnvShiftController>();
 		}
 		else
 		{

@@ -34,6 +34,9 @@ public static partial class Scenes
 		interfaceObject.AddComponent<TR3_Interface>();
 		Placeholders(soundsManager.AddComponent<TR3_SoundsManager>());
 		gameManagers.AddComponent<TR3_GameManager>();
+		CarMaterialsManager carMaterials = gameManagers.AddComponent<CarMaterialsManager>();
+		carMaterials.vegasCubemap = new Cubemap { name = "vegas_sky" };
+		carMaterials.defaultCubemap = new Cubemap { name = "sky" };
 		gameManagers.AddComponent<Garage>();
 		Placeholders(gameManagers.AddComponent<TR3_OffgameSoundsManager>());
 		gameManagers.AddComponent<LocalizationUtils>();

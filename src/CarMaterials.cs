@@ -32,9 +32,13 @@ public class CarMaterials : MonoBehaviour
 			}
 			pair.renderer.sharedMaterials = newMats;
 		}
+		gameObject.SendMessage("OnCarMaterialChanged", SendMessageOptions.DontRequireReceiver);
 	}
 
 	void OnLevelStarted() {
+		manager = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<CarMaterialsManager>();
+		manager.DoFirstSetup(this, out pairs, out defaultMats, out damageMats);
+		manager.ApplyCubemap(defaultMats);
 		Resurrect ();
 	}
 
@@ -65,6 +69,7 @@ public class CarMaterials : MonoBehaviour
 			}
 			pair.renderer.sharedMaterials = newMats;
 		}
+		gameObject.SendMessage("OnCarMaterialChanged", SendMessageOptions.DontRequireReceiver);
 	}
 
 

@@ -6,7 +6,7 @@ public class CheatsManager : MonoBehaviour
 
 
 	/// <summary>
-	/// Key 1 slows time to 0.25 and key 2 stops it; keys 3 and 4 switch the player's AI on and off.
+	/// Key 1 slows time to 0.25 and key 2 ends the slow motion; keys 3 and 4 switch the player's AI on and off.
 	/// </summary>
 	private void HandleCheats () {
 		if(Input.GetKeyDown(KeyCode.Alpha1))
@@ -58,6 +58,10 @@ public class CheatsManager : MonoBehaviour
 
 	void OnLevelStarted() {
 		gameManager = GameObject.FindGameObjectWithTag ("GameManagers").GetComponent<TR3_GameManager>();
+	}
+
+	void Update() {
+		HandleCheats();
 	}
 
 

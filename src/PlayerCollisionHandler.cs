@@ -149,7 +149,7 @@ public class PlayerCollisionHandler: MonoBehaviour {
 	void Die() {
 		Debug.Log("Die");
 		
-		GameObject.FindGameObjectWithTag("GameManagers").SendMessage("PlayerDied");
+		GameObject.FindGameObjectWithTag("GameManagers").SendMessage("OnPlayerElimination");
 		
 		Vector3 p = new Vector3();
 		p.x = Random.Range(-3.0f, 3.0f);

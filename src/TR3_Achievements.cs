@@ -314,7 +314,7 @@ public class TR3_Achievements : MonoBehaviour
 			}
 		}
 		// A pickup counts as missed once the player is more than 4 track units past it.
-		if (bonusesList[currentBonus].trackPos + 4f < trackPosition)
+		if (bonusCheck && bonusesList[currentBonus].trackPos + 4f < trackPosition)
 		{
 			missedBonusCount++;
 			// Fails as soon as the pickups still obtainable cannot reach the target. For example,
@@ -622,7 +622,7 @@ public class TR3_Achievements : MonoBehaviour
 		AchievementInfo value;
 		if (dictionary.TryGetValue(AchievementType.BONUS, out value))
 		{
-			bonusCheck = true;
+			bonusCheck = achievementBonusToDo;
 			value.done = !achievementBonusToDo;
 			missedBonusCount = 0;
 			currentBonus = 0;

@@ -260,9 +260,9 @@ public partial class TR3_Interface : FiniteStateMachine {
 	private void OnRewardEnter(FSMObject self, float time) {
 		MovieClipOverlayCameraBehaviour.overlayCameraName = "UICamera";
 		stage = MovieClipOverlayCameraBehaviour.instance.stage;	
-		// A quick race uses the quick-race level to pick the difficulty frame. A career race uses
+		// A quick race uses the race just run to pick the difficulty frame. A career race uses
 		// the player's current level.
-		int currentLevel = (inWonderingMode) ? playerData.WonderingModeLevel() : playerData.GetCurrentLevel();
+		int currentLevel = (inWonderingMode) ? selectedLevelInWonderingMode : playerData.GetCurrentLevel();
 		Debug.Log("ON REWARD ENTER playerData.GetCurrentLevel() " + playerData.GetCurrentLevel() + " currentLevel " + currentLevel);
 		rewardAnimSndId = 0;
 		offgameSoundsManager.SendMessage("PlayMusic");

@@ -18,7 +18,7 @@ public partial class TR3_Interface : FiniteStateMachine
 		stage = MovieClipOverlayCameraBehaviour.instance.stage;
 		
 		rewardAnimSndId = 0;
-		int lastLevel = inWonderingMode ? playerData.WonderingModeLevel () : playerData.GetCurrentLevel ();
+		int lastLevel = inWonderingMode ? selectedLevelInWonderingMode : playerData.GetCurrentLevel ();
 		Debug.Log("ON NEGATIVE REWARD ENTER");
 		offgameSoundsManager.SendMessage("PlayMusic");
 		InitOffgame("negreward");

@@ -404,8 +404,8 @@ public class TrafficCar : MonoBehaviour
 
         var carInFront = null == frontTrackGo ? null : frontTrackGo.GetComponent<TrafficCar>() as TrafficCar;
         var carInRear = null == rearTrackGo ? null : rearTrackGo.GetComponent<TrafficCar>() as TrafficCar;
-        float delta = 0.0f;
-        float deltaRear = 0.0f;
+        float delta = null == carInFront ? 0.0f : (carInFront.TrackPosition - TrackPosition) * direction;
+        float deltaRear = null == carInRear ? 0.0f : (carInRear.TrackPosition - TrackPosition) * direction;
         // Index 0 is the left wing and index 1 the right wing. The lane-change checks below choose
         // index 0 when the new lane number is higher and index 1 when it is lower.
         TrafficCar[] tangentCars = { ((null == tangentFrontGoGo) ? null : tangentFrontGoGo.GetComponent<TrafficCar>()), ((null == tangentRearGo) ? null : tangentRearGo.GetComponent<TrafficCar>()) };
@@ -455,8 +455,7 @@ public class TrafficCar : MonoBehaviour
 
             var relSpeedMs = controller.CurrentSpeed - carInFront.controller.CurrentSpeed;
 
-            // delta is 0 at this point, so timeToJamming is 0 whenever the relative speed is above
-            // Epsilon, and 1000 otherwise.
+            // The time until this car reaches the one in front; 1000 when their speeds are equal.
             var timeToJamming = Mathf.Abs(relSpeedMs) > DALTETECMath.Epsilon ? delta / relSpeedMs : 1000.0f;
 
             

@@ -14,6 +14,7 @@ public class RaceRun : GameRun
 		else
 			Do("click btContinueSP");
 		Until(() => Application.loadedLevelName.StartsWith("level_") && Manager.GameState == TR3_GameManager.GameStates.Show, 10f);
+		Do("wait 0.1");
 	}
 
 	static string[] Join(string[] prefs, params string[] more)
@@ -45,6 +46,27 @@ public class RaceRun : GameRun
 	public void UntilGo()
 	{
 		Until(() => Manager.GameState == TR3_GameManager.GameStates.Race, 20f);
+	}
+
+	public static GameObject Rival(int n) { return GameObject.Find("Opponent_" + n).transform.Find("veh_chassis_rb").gameObject; }
+
+	// Puts the car on the road at trackPos (on its lane, or at this transversal) driving at 40 m/s, and runs
+	// `seconds` (a teleport: the race is 2.5 km).
+	public void Drive(GameObject chassis, float trackPos, float trasversal = float.NaN, float seconds = 0.5f)
+	{
+		Quaternion rot;
+		if (!float.IsNaN(trasversal))
+			chassis.transform.position = Scenes.OnTrack(trackPos, trasversal, out rot);
+		chassis.GetComponent<Rigidbody>().velocity = Vector3.forward * 40f;
+		Place(chassis, trackPos);
+		Until(() => false, seconds);
+	}
+
+	// Drives the car on from a little before the finish line until the race ends.
+	public void CrossTheLine(GameObject chassis)
+	{
+		Drive(chassis, Scenes.EndTrackPos - 10f, float.NaN, 0f);
+		Until(() => Manager.GameState != TR3_GameManager.GameStates.Race, 2f);
 	}
 
 	// Puts a car at a track position on its lane, facing along the road at the speed it had.

@@ -6,8 +6,6 @@ using Xunit;
 
 public class RaceTests
 {
-	static GameObject Rival(int n) { return GameObject.Find("Opponent_" + n).transform.Find("veh_chassis_rb").gameObject; }
-
 	// The three speed digits the HUD shows.
 	static int HudSpeed(string screen)
 	{
@@ -15,14 +13,6 @@ public class RaceTests
 		for (int i = 1; i <= 3; i++)
 			digits += Regex.Match(screen, "tfSpeed" + i + " \"(.)\"").Groups[1].Value;
 		return int.Parse(digits.Trim());
-	}
-
-	// Drives on at this speed from a little before the finish line (a teleport: the race is 2.5 km).
-	static void CrossTheLine(RaceRun race, GameObject chassis, float trackPos = 2640f)
-	{
-		chassis.GetComponent<Rigidbody>().velocity = Vector3.forward * 40f;
-		RaceRun.Place(chassis, trackPos);
-		race.Until(() => RaceRun.Manager.GameState != TR3_GameManager.GameStates.Race, 2f);
 	}
 
 	[Fact]
@@ -50,7 +40,8 @@ public class RaceTests
 		{
 			Assert.DoesNotContain("mcPopupTutorial", race.Screen());
 			Assert.True(race.Until(() => race.Screen().Contains("mcAchievIcoSvolazzAnim stop"), 3f));
-			Assert.Contains("mcAchievIcon2 ach_bonus", race.Screen());
+			Assert.Contains("ach_bonus", race.Screen());
+			Assert.Contains("ach_turbo", race.Screen());
 		}
 	}
 
@@ -73,10 +64,11 @@ public class RaceTests
 			Assert.Equal(TR3_GameManager.GameStates.Race, RaceRun.Manager.GameState);
 			Assert.True(RaceRun.Player.GetComponent<PlayerKeyboardInputs>().enabled);
 			Assert.False(RaceRun.Player.GetComponent<VehicleAIBase>().enabled);
-			Assert.True(Rival(1).GetComponent<HighRoadVehicleAi>().enabled);
+			Assert.True(RaceRun.Rival(1).GetComponent<HighRoadVehicleAi>().enabled);
 			race.Do("wait 2");
-			Assert.True(Rival(1).GetComponent<VehiclePhysics>().Speed > 10f);
+			Assert.True(RaceRun.Rival(1).GetComponent<VehiclePhysics>().Speed > 10f);
 			Assert.True(RaceRun.Physics.Speed < 1f);
+			Assert.Empty(EngineHost.Errors);
 		}
 	}
 
@@ -94,23 +86,24 @@ public class RaceTests
 			Assert.Contains("[mcPlayerCheckClass] #" + (int)(RaceRun.Manager.GetPlayerTrackPerc() * 200), screen);
 			Assert.True(RaceRun.TrackPos > 120f);
 			float across = RaceRun.Player.GetComponent<VehicleTrackData>().Trasversal;
-			race.Do("release UpArrow", "hold LeftArrow", "wait 0.5");
+			race.Do("release UpArrow", "hold LeftArrow", "wait 1");
 			Assert.True(RaceRun.Player.GetComponent<VehicleTrackData>().Trasversal < across - 0.2f);
 			Assert.DoesNotContain("WRONG WAY!", race.Screen());
-			race.Do("wait 2.5");
+			race.Do("wait 2");
 			Assert.Contains("tfLabel \"WRONG WAY!\"", race.Screen());
-			race.Do("wait 2.5", "release LeftArrow");
-			Assert.DoesNotContain("WRONG WAY!", race.Screen());
+			Assert.True(race.Until(() => !race.Screen().Contains("WRONG WAY!"), 5f));
+			Assert.True(Vector3.Dot(RaceRun.Player.transform.forward, Vector3.forward) > 0f);
+			Assert.Empty(EngineHost.Errors);
 		}
 	}
 
 	[Fact]
 	public void FinishingFirstOpensTheRewardPageAndSavesTheCareer()
 	{
-		using (RaceRun race = new RaceRun(1, true, "ts=500"))
+		using (RaceRun race = new RaceRun(1, true, "ts=500", "stars=4", "wonderingModeLevel=0", "currentVehicle=1"))
 		{
 			race.UntilGo();
-			CrossTheLine(race, RaceRun.Player);
+			race.CrossTheLine(RaceRun.Player);
 			Assert.Equal(TR3_GameManager.GameOverTypes.Finished, RaceRun.Manager.GameOverType);
 			Assert.Equal(TR3_GameManager.GameStates.EndGood, RaceRun.Manager.GameState);
 			Assert.True(RaceRun.Player.GetComponent<VehicleAIBase>().enabled);
@@ -120,17 +113,21 @@ public class RaceTests
 			Assert.Contains("mcPopupOffgame reward", screen);
 			Assert.Contains("tfLevelLabel \"Race 2 completed!\"", screen);
 			Assert.Contains("tfTimeValue \"00:00.", screen);
+			Assert.Contains("tfBonusUnlockedScore \"2000\"", screen);
+			Assert.Contains("mcStar1 on", screen);
 			Assert.Equal(2, PlayerPrefs.GetInt("cl", 0));
 			Assert.True(PlayerPrefs.GetInt("ts", 0) > 500);
 			race.Do("wait 6");
+			Assert.Contains("tfPopup \"New car unlocked!\"", race.Screen());
 			Assert.Contains("btRewardContinue up", race.Screen());
 			race.Do("click btRewardContinue");
 			Assert.Contains("mcLevel3", race.Screen());
+			Assert.Empty(EngineHost.Errors);
 		}
 		using (RaceRun race = new RaceRun(9))
 		{
 			race.UntilGo();
-			CrossTheLine(race, RaceRun.Player);
+			race.CrossTheLine(RaceRun.Player);
 			race.Do("wait 12", "click btRewardContinue");
 			Assert.Contains("mcPopupOffgame finalreward", race.Screen());
 		}
@@ -163,10 +160,11 @@ public class RaceTests
 			race.UntilGo();
 			Assert.InRange(RaceRun.Manager.GameplayTime, 0f, 0.1f);
 			race.Do("click btQuit");
-			Assert.Contains("tfPopup \"Are you sure?\"", race.Screen());
+			Assert.Contains("tfPopup \"Quit the race?\"", race.Screen());
 			race.Do("click btYes", "wait 1");
 			Assert.Equal(TR3_GameManager.GameOverTypes.Quit, RaceRun.Manager.GameOverType);
 			Assert.Contains("btPlaySP", race.Screen());
+			Assert.Empty(EngineHost.Errors);
 		}
 	}
 
@@ -178,15 +176,17 @@ public class RaceTests
 		{
 			race.UntilGo();
 			race.Do("hold UpArrow", "wait 1");
-			CrossTheLine(race, RaceRun.Player);
-			race.Do("wait 3.7");
+			race.CrossTheLine(RaceRun.Player);
 			TR3_Achievements challenges = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<TR3_Achievements>();
+			Assert.False(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.ARRIVE_FIRST));
+			race.Do("wait 3.7");
 			Assert.False(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.ARRIVE_FIRST));
 			race.Do("wait 0.1");
 			Assert.True(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.ARRIVE_FIRST));
 			Assert.True(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.TIME_LIMIT));
 			Assert.False(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.SPEEDTRAP));
-			Assert.Contains("mcStar1 on", race.Screen());
+			Assert.Contains("mcStar1 #2", race.Screen());
+			Assert.Contains("mcStar2 #2", race.Screen());
 			race.Do("wait 3");
 			Assert.Equal(1, PlayerPrefs.GetInt("lev1_ARRIVE_FIRST", 0));
 			Assert.Equal(1, PlayerPrefs.GetInt("lev1_TIME_LIMIT", 0));
@@ -200,6 +200,96 @@ public class RaceTests
 			Assert.Equal(2, challenges.Stars);
 			Assert.True(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.TIME_LIMIT));
 			Assert.False(challenges.IsAchievementDone(0, TR3_Achievements.AchievementType.SPEEDTRAP));
+		}
+	}
+
+	// ---- the rules the jobs rest on ----
+
+	[Fact]
+	public void ARivalOverTheLineEliminatesThePlayerAndCrossingItBehindOneLoses()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			race.CrossTheLine(RaceRun.Rival(2));
+			Assert.Equal(TR3_GameManager.GameOverTypes.Eliminated, RaceRun.Manager.GameOverType);
+			Assert.Equal(TR3_GameManager.GameStates.EndBad, RaceRun.Manager.GameState);
+			Assert.Equal(0f, RaceRun.Player.GetComponent<HighRoadVehicleAi>().limitSpeed);
+			race.Do("wait 6");
+			string screen = race.Screen();
+			Assert.Contains("mcPopupOffgame negreward", screen);
+			Assert.Contains("tfLevelLabel \"ELIMINATED!\"", screen);
+			Assert.Equal(0, PlayerPrefs.GetInt("cl", 0));
+			Assert.Empty(EngineHost.Errors);
+		}
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			// a photo finish: the player passes a stopped rival on the line itself, within one frame
+			RaceRun.Rival(2).GetComponent<Rigidbody>().velocity = Vector3.zero;
+			RaceRun.Place(RaceRun.Rival(2), 2649.8f);
+			RaceRun.Player.GetComponent<Rigidbody>().velocity = Vector3.forward * 60f;
+			RaceRun.Place(RaceRun.Player, 2647f);
+			race.Do("hold UpArrow", "wait 0.02");
+			Assert.True(RaceRun.TrackPos < 2650f);
+			race.Do("wait 0.02");
+			Assert.Equal(TR3_GameManager.GameOverTypes.FinishedBad, RaceRun.Manager.GameOverType);
+			Assert.True(race.Until(() => race.Screen().Contains("tfLabel \"RACE LOST\""), 1f));
+			race.Do("wait 6");
+			Assert.Contains("mcPopupOffgame negreward", race.Screen());
+		}
+	}
+
+	[Fact]
+	public void PointsWonAreTakenBackByRestartAndAddUpOnTheRewardPage()
+	{
+		using (RaceRun race = new RaceRun(0, true, "ts=0"))
+		{
+			race.UntilGo();
+			race.Drive(RaceRun.Player, 190f, 0.25f);
+			Assert.Equal(100, RaceRun.Manager.Score);
+			Assert.Contains("tfScore \"100\"", race.Screen());
+			race.Do("click btPause", "click btRestart", "click btYes");
+			Assert.Equal(0, RaceRun.Manager.Score);
+			race.UntilGo();
+			race.Drive(RaceRun.Player, 190f, 0.25f);
+			race.CrossTheLine(RaceRun.Player);
+			float time = RaceRun.Manager.GameplayTime;
+			race.Do("wait 6");
+			int speed = (int)(2550f * 3.6f / time), total = 100 + 1000 + speed * 10;
+			string screen = race.Screen();
+			Assert.Contains("tfCurrentScore \"100\"", screen);
+			Assert.Contains("tfAverageSpeedValue \"" + speed + "Km/h\"", screen);
+			Assert.Contains("tfTotalScore \"" + total + "\"", screen);
+			Assert.Equal(total, PlayerPrefs.GetInt("ts", 0));
+		}
+	}
+
+	[Fact]
+	public void ALostRaceTakesBackTheChallengesWonOnTheWayAndAFullTurboCountsAtTheFinish()
+	{
+		using (RaceRun race = new RaceRun(1))
+		{
+			TR3_Achievements challenges = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<TR3_Achievements>();
+			race.UntilGo();
+			for (int i = 0; i < 5; i++)
+				race.Drive(RaceRun.Player, 190f + 150f * i, i % 2 == 0 ? 0.25f : -0.25f);
+			Assert.True(challenges.IsAchievementDone(1, TR3_Achievements.AchievementType.BONUS));
+			Assert.Equal(1, challenges.Stars);
+			race.CrossTheLine(RaceRun.Rival(1));
+			Assert.Equal(0, challenges.Stars);
+			Assert.False(challenges.IsAchievementDone(1, TR3_Achievements.AchievementType.BONUS));
+			race.Do("wait 6");
+			Assert.Equal(0, PlayerPrefs.GetInt("lev2_BONUS", 0));
+		}
+		using (RaceRun race = new RaceRun(1))
+		{
+			race.UntilGo();
+			race.Drive(RaceRun.Player, 715f, 0.25f);
+			Assert.Equal(100f, RaceRun.Player.GetComponent<TurboBoost>().TurboValue);
+			race.CrossTheLine(RaceRun.Player);
+			race.Do("wait 4");
+			Assert.True(GameObject.FindGameObjectWithTag("GameManagers").GetComponent<TR3_Achievements>().IsAchievementDone(1, TR3_Achievements.AchievementType.TURBO_FULL));
 		}
 	}
 }

@@ -81,14 +81,16 @@ namespace UnityEngine
 		Dictionary<string, object> props = new Dictionary<string, object>();
 		public Shader shader { get; set; }
 		public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
-		public Material(Material source) { name = source.name; CopyPropertiesFromMaterial(source); }
-		public void CopyPropertiesFromMaterial(Material mat) { shader = mat.shader; props = new Dictionary<string, object>(mat.props); }
+		public Material(Material source) { name = source.name; shader = source.shader; CopyPropertiesFromMaterial(source); }
+		// As Unity's: the property values only, the shader stays.
+		public void CopyPropertiesFromMaterial(Material mat) { props = new Dictionary<string, object>(mat.props); }
 		public bool HasProperty(string propertyName) { return props.ContainsKey(propertyName); }
 		T Get<T>(string p, T fallback) { object v; return props.TryGetValue(p, out v) && v is T ? (T)v : fallback; }
 		public Color GetColor(string propertyName) { return Get(propertyName, new Color(0f, 0f, 0f, 0f)); }
 		public void SetColor(string propertyName, Color color) { props[propertyName] = color; }
 		public void SetFloat(string propertyName, float value) { props[propertyName] = value; }
 		public void SetTexture(string propertyName, Texture texture) { props[propertyName] = texture; }
+		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
 		public void SetMatrix(string propertyName, Matrix4x4 matrix) { props[propertyName] = matrix; }
 	}
 

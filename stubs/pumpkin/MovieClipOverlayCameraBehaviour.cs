@@ -31,8 +31,9 @@ public class MovieClipOverlayCameraBehaviour : MonoBehaviour
 		if (current == null) current = this;
 	}
 
+	// The Flash player plays in real time: pause and slow motion (Time.timeScale) don't hold the clips.
 	void Update()
 	{
-		stage.Advance(Time.deltaTime);
+		stage.Advance(EngineHost.FrameTime);
 	}
 }

@@ -112,7 +112,7 @@ public class VehicleAISensor : MonoBehaviour
 
 	// zMin, zMax, xMin, xMax per region; NearBackSides takes either side (|x|)
 	static readonly float[,] box = {
-		{ 0f, 100f, -2.5f, 2.5f },		// FW: ahead in the lane
+		{ 2.2f, 100f, -2.5f, 2.5f },	// FW: ahead in the lane (not alongside: more than half a car ahead)
 		{ -2f, 100f, -10f, -1.5f },		// FL
 		{ -2f, 100f, 1.5f, 10f },		// FR
 		{ -6f, 6f, -8f, -1f },			// L: alongside

@@ -1,0 +1,235 @@
+// The slips and loose ends of issues 8 and 9, by part, played through the host's level set-up: each test checks
+// the rule a mend restores, or the job a join hands on, where the game shows it.
+using UnityEngine;
+using Xunit;
+
+public class SlipTests
+{
+	// Hears what the camera is asked to do.
+	class ShakeListener : MonoBehaviour
+	{
+		public GameCamera.ShakeData shake;
+		void StartCamShake(GameCamera.ShakeData data) { shake = data; }
+	}
+
+	static Vector3 Road(float trackPos, float trasversal)
+	{
+		Quaternion rot;
+		return Scenes.OnTrack(trackPos, trasversal, out rot) + Vector3.up * 0.5f;
+	}
+
+	// --- Damage, death, restart ---
+
+	[Fact]
+	public void HitsShakeTheCameraByTheirDamageAndAKillingHitShowsTheWreckAndEndsTheRace()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			MeshRenderer body = GameObject.Find("Player").transform.Find("gfx/chassis_gfx").GetComponent<MeshRenderer>();
+			Material paint = body.sharedMaterial;
+			Assert.Equal("vegas_sky", paint.GetTexture("_Cube").name);
+			race.UntilGo();
+			ShakeListener camera = GameCamera.Instance.gameObject.AddComponent<ShakeListener>();
+			Health health = RaceRun.Player.GetComponent<Health>();
+			health.ApplyDamage(100f);
+			Assert.Equal(0.5f, camera.shake.duration, 4);
+			Assert.Equal(2f, camera.shake.intensity, 4);
+			Assert.Same(paint, body.sharedMaterial);
+			health.ApplyDamage(10f);
+			race.Do("wait 0.1");
+			Material wreck = body.sharedMaterial;
+			Assert.NotSame(paint, wreck);
+			Assert.Equal("car_damage", wreck.GetTexture("_DamagedTex").name);
+			Assert.True(wreck.HasProperty("_CubeMatrix"));
+			Assert.Equal(TR3_GameManager.GameOverTypes.Eliminated, RaceRun.Manager.GameOverType);
+			Assert.Empty(EngineHost.Errors);
+		}
+	}
+
+	[Fact]
+	public void RestartBringsBackTheEliminatedRivalTheCarsHealthAndTheStartTraffic()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			GameObject rival = RaceRun.Rival(1);
+			rival.SendMessage("OnElimination");
+			Health health = RaceRun.Player.GetComponent<Health>();
+			health.ApplyDamage(50f);
+			// the start area has no traffic lanes: the start cars are placed past it
+			TrafficManager.Instance.trackPosRangeMax = 200f;
+			race.Do("click btPause", "click btRestart", "click btYes", "wait 0.5");
+			Assert.False(rival.GetComponent<VehicleController>().IsEliminated);
+			Assert.Equal(100f, health.Energy);
+			Assert.NotEmpty(Object.FindObjectsOfType(typeof(TrafficCar)));
+		}
+	}
+
+	[Fact]
+	public void AContactNeitherCarDroveIntoDoesNoDamage()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			GameObject player = RaceRun.Player;
+			player.transform.position = Road(500f, 0f);
+			player.rigidbody.velocity = Vector3.zero;
+			GameObject parked = (GameObject)Object.Instantiate(TrafficManager.Instance.carPrefabs[0].gameObject, player.transform.position + Vector3.right * 1.9f, Quaternion.Euler(0f, 180f, 0f));
+			parked.AddComponent<VehicleCollisionHandler>();
+			parked.rigidbody.isKinematic = true;
+			race.Do("wait 0.2");
+			Assert.Equal(100f, player.GetComponent<Health>().Energy);
+		}
+	}
+
+	[Fact]
+	public void ThePlayersOwnEliminationIsNotAnOpponents()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			RaceRun.Player.SendMessage("OnElimination");
+			string screen = race.Screen();
+			Assert.Contains("\"ELIMINATED!\"", screen);
+			Assert.DoesNotContain("OPPONENT", screen);
+		}
+	}
+
+	// --- Drift, camera ---
+
+	[Fact]
+	public void TheDriftsEndReachesTheCameraAsItsStartDid()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			GameObject player = RaceRun.Player;
+			player.GetComponent<AutoDriftController>().msgListener = player.transform.parent.gameObject;
+			FollowVehicle camera = GameCamera.Instance.GetComponent<FollowVehicle>();
+			float straight = camera.latOffsetMult;
+			race.Do("hold UpArrow", "wait 1");
+			player.rigidbody.velocity += player.transform.right * 8f;
+			race.Do("wait 0.1");
+			Assert.NotEqual(straight, camera.latOffsetMult);
+			player.rigidbody.velocity -= player.transform.right * 16f;
+			race.Do("wait 0.1");
+			Assert.Equal(straight, camera.latOffsetMult);
+		}
+	}
+
+	[Fact]
+	public void TheCameraFollowsTheCarFromBehind()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			race.Do("hold UpArrow", "wait 4");
+			Transform camera = GameCamera.Instance.transform, car = RaceRun.Player.transform;
+			Assert.InRange(Vector3.Dot(car.position - camera.position, car.forward), 3f, 15f);
+			Assert.True(Vector3.Dot(camera.forward, car.forward) > 0.9f);
+		}
+	}
+
+	// --- Rivals and traffic ---
+
+	[Fact]
+	public void ARivalWithACarOnOneSideOnlySteersToTheFreeSide()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			GameObject rival = RaceRun.Rival(1);
+			race.Drive(rival, 1000f, 0.25f, 0f);
+			race.Drive(RaceRun.Rival(2), 1000f, 0.55f, 0f);
+			EngineHost.Errors.Clear();
+			EngineHost.Frame();
+			Vector3 target = rival.GetComponent<VehicleAIBase>().targetPosition;
+			Assert.Empty(EngineHost.Errors);
+			Assert.True(target.z > rival.transform.position.z && target.x < rival.transform.position.x - 1f);
+		}
+	}
+
+	[Fact]
+	public void FasterTrafficOvertakesAndSlowerTrafficYieldsOnlyToACarAboutToReachIt()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			TrafficCar fast = Traffic(0, 360f, 3, 150f), slow = Traffic(1, 440f, 3, 100f);
+			TrafficCar ahead = Traffic(0, 760f, 2, 100f), behind = Traffic(1, 705f, 2, 150f);
+			race.Do("wait 4");
+			Assert.True(fast.trackData.Trasversal < 0.5f && slow.trackData.Trasversal > 0.7f);
+			Assert.True(ahead.trackData.Trasversal < 0.3f);
+		}
+	}
+
+	// A traffic car of that template on lane `lane` at trackPos, cruising at `kmh`.
+	static TrafficCar Traffic(int template, float trackPos, int lane, float kmh)
+	{
+		TrafficCar car = ((GameObject)Object.Instantiate(TrafficManager.Instance.carPrefabs[template].gameObject)).GetComponent<TrafficCar>();
+		car.cruiseSpeedKmhMin = car.cruiseSpeedKmhMax = kmh;
+		EngineHost.Frame();
+		car.SendMessage("Spawn", new TrafficCar.SpawnData { trackBranch = RaceRun.Player.GetComponent<VehicleTrackData>().TrackBranch, trackPos = trackPos, roadLane = lane });
+		car.rigidbody.velocity = car.transform.forward * kmh / 3.6f;
+		return car;
+	}
+
+	// --- Challenges, result pages, cheats ---
+
+	[Fact]
+	public void PickupTrackingAfterALostRaceStopsAtTheLastPickupAndNeedsTheChallengeOpen()
+	{
+		using (RaceRun race = new RaceRun(1))
+		{
+			race.UntilGo();
+			for (int i = 7; i < 12; i++)
+				race.Drive(RaceRun.Player, 190f + 150f * i, i % 2 == 0 ? 0.25f : -0.25f);
+			EngineHost.Errors.Clear();
+			RaceRun.Player.SendMessage("OnElimination");
+			race.Do("wait 1");
+			Assert.Empty(EngineHost.Errors);
+		}
+		using (RaceRun race = new RaceRun(1, true, "lev2_BONUS=1"))
+		{
+			race.UntilGo();
+			RaceRun.Player.SendMessage("OnElimination");
+			race.Do("wait 1");
+			Assert.Empty(EngineHost.Errors);
+		}
+	}
+
+	[Fact]
+	public void QuickRaceResultPagesShowTheDifficultyOfTheRaceJustRun()
+	{
+		using (RaceRun race = new RaceRun(9, true, "wonderingModeLevel=9"))
+		{
+			race.Do("click btQuit", "click btYes", "wait 1", "click btChoose", "click mcLevel1", "wait 1", "click btContinueToRace");
+			race.Until(() => Application.loadedLevelName == "level_1" && RaceRun.Manager.GameState == TR3_GameManager.GameStates.Show, 10f);
+			race.UntilGo();
+			race.CrossTheLine(RaceRun.Player);
+			race.Do("wait 6");
+			Assert.Contains("mcLevel e", race.Screen());
+			race.Do("click btRewardRestart");
+			race.Until(() => RaceRun.Manager.GameState == TR3_GameManager.GameStates.Show, 10f);
+			race.UntilGo();
+			RaceRun.Player.SendMessage("OnElimination");
+			race.Do("wait 6");
+			Assert.Contains("mcPopupOffgame negreward", race.Screen());
+			Assert.Contains("mcLevel e", race.Screen());
+		}
+	}
+
+	[Fact]
+	public void CheatKeysSlowTheRaceDownAndEndIt()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			race.Do("key Alpha1");
+			Assert.Equal(0.25f, TimeManager.Instance.MasterSource.TimeMultiplier);
+			race.Do("key Alpha2");
+			Assert.Equal(1f, TimeManager.Instance.MasterSource.TimeMultiplier);
+			race.Do("key Alpha5");
+			Assert.Equal(TR3_GameManager.GameOverTypes.Eliminated, RaceRun.Manager.GameOverType);
+		}
+	}
+}
