@@ -29,6 +29,7 @@ public class SlipTests
 			Material paint = body.sharedMaterial;
 			Assert.Equal("vegas_sky", paint.GetTexture("_Cube").name);
 			race.UntilGo();
+			race.Do("hold UpArrow", "wait 1");
 			ShakeListener camera = GameCamera.Instance.gameObject.AddComponent<ShakeListener>();
 			Health health = RaceRun.Player.GetComponent<Health>();
 			health.ApplyDamage(100f);
@@ -40,7 +41,9 @@ public class SlipTests
 			Material wreck = body.sharedMaterial;
 			Assert.NotSame(paint, wreck);
 			Assert.Equal("car_damage", wreck.GetTexture("_DamagedTex").name);
-			Assert.True(wreck.HasProperty("_CubeMatrix"));
+			Matrix4x4 reflection = wreck.GetMatrix("_CubeMatrix");
+			race.Do("wait 0.1");
+			Assert.NotEqual(reflection, wreck.GetMatrix("_CubeMatrix"));
 			Assert.Equal(TR3_GameManager.GameOverTypes.Eliminated, RaceRun.Manager.GameOverType);
 			Assert.Empty(EngineHost.Errors);
 		}
@@ -89,7 +92,7 @@ public class SlipTests
 		{
 			race.UntilGo();
 			RaceRun.Player.SendMessage("OnElimination");
-			string screen = race.Screen();
+			string screen = race.Do("wait 0.1", "screen");
 			Assert.Contains("\"ELIMINATED!\"", screen);
 			Assert.DoesNotContain("OPPONENT", screen);
 		}
@@ -107,11 +110,11 @@ public class SlipTests
 			player.GetComponent<AutoDriftController>().msgListener = player.transform.parent.gameObject;
 			FollowVehicle camera = GameCamera.Instance.GetComponent<FollowVehicle>();
 			float straight = camera.latOffsetMult;
-			race.Do("hold UpArrow", "wait 1");
+			race.Drive(player, 500f, 0f, 1.2f);
 			player.rigidbody.velocity += player.transform.right * 8f;
 			race.Do("wait 0.1");
 			Assert.NotEqual(straight, camera.latOffsetMult);
-			player.rigidbody.velocity -= player.transform.right * 16f;
+			player.rigidbody.velocity -= player.transform.right * (Vector3.Dot(player.rigidbody.velocity, player.transform.right) + 1f);
 			race.Do("wait 0.1");
 			Assert.Equal(straight, camera.latOffsetMult);
 		}
@@ -156,9 +159,10 @@ public class SlipTests
 		{
 			TrafficCar fast = Traffic(0, 360f, 3, 150f), slow = Traffic(1, 440f, 3, 100f);
 			TrafficCar ahead = Traffic(0, 760f, 2, 100f), behind = Traffic(1, 705f, 2, 150f);
+			race.Do("wait 2");
+			Assert.True(ahead.trackData.Trasversal < 0.3f);
 			race.Do("wait 4");
 			Assert.True(fast.trackData.Trasversal < 0.5f && slow.trackData.Trasversal > 0.7f);
-			Assert.True(ahead.trackData.Trasversal < 0.3f);
 		}
 	}
 
@@ -181,8 +185,9 @@ public class SlipTests
 		using (RaceRun race = new RaceRun(1))
 		{
 			race.UntilGo();
-			for (int i = 7; i < 12; i++)
-				race.Drive(RaceRun.Player, 190f + 150f * i, i % 2 == 0 ? 0.25f : -0.25f);
+			// every other money pickup up to the last (on the left lane): the rewind after the lost race reaches its end
+			for (int i = 1; i < 12; i += 2)
+				race.Drive(RaceRun.Player, 190f + 150f * i, -0.25f);
 			EngineHost.Errors.Clear();
 			RaceRun.Player.SendMessage("OnElimination");
 			race.Do("wait 1");

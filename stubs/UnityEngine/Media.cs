@@ -92,6 +92,7 @@ namespace UnityEngine
 		public void SetTexture(string propertyName, Texture texture) { props[propertyName] = texture; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
 		public void SetMatrix(string propertyName, Matrix4x4 matrix) { props[propertyName] = matrix; }
+		public Matrix4x4 GetMatrix(string propertyName) { return Get(propertyName, new Matrix4x4()); }
 	}
 
 	public class Mesh : Object
