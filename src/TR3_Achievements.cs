@@ -457,7 +457,7 @@ public class TR3_Achievements : MonoBehaviour
 			for (int i = 0; i < array.Length; i++)
 			{
 				Bonus component = array[i].GetComponent<Bonus>();
-				// Only BONUS1 pickups count toward the challenge. OnPostInit is sent first so that
+				// Only MONEY pickups count toward the challenge. OnPostInit is sent first so that
 				// TrackPosition is valid before sorting.
 				if (component.bonusType == Bonus.BonusType.MONEY)
 				{
