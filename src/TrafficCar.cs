@@ -395,8 +395,8 @@ public class TrafficCar : MonoBehaviour
             }
         }
 
-        // The sensor regions are relative to the car's body. For a car driving against the branch
-        // (direction < 0), "front" along the track is the sensor's REAR.
+        // The sensor regions lie along the track, not the car's body. For a car driving against the
+        // branch (direction < 0), "front" along its travel is the sensor's REAR.
         GameObject frontTrackGo = aiBase.sensor.GetNearestNeighbour(direction >= 0.0f ? VehicleAISensor.Region.FRONT : VehicleAISensor.Region.REAR);
         GameObject rearTrackGo = aiBase.sensor.GetNearestNeighbour(direction >= 0.0f ? VehicleAISensor.Region.REAR : VehicleAISensor.Region.FRONT);//if vehicle.direction<0 then rear becomes front
         GameObject tangentRearGo = aiBase.sensor.GetNearestNeighbour(VehicleAISensor.Region.WING_RIGHT);

@@ -85,6 +85,8 @@ public class RaceTests
 			Assert.Contains("tfPos \"" + RaceRun.Player.GetComponent<VehicleRaceData>().Position + "\"", screen);
 			Assert.Contains("[mcPlayerCheckClass] #" + (int)(RaceRun.Manager.GetPlayerTrackPerc() * 200), screen);
 			Assert.True(RaceRun.TrackPos > 120f);
+			// clear of the pack (two rivals a few metres behind on the left): a bump there while turning can stop it
+			RaceRun.Place(RaceRun.Player, RaceRun.TrackPos + 30f);
 			float across = RaceRun.Player.GetComponent<VehicleTrackData>().Trasversal;
 			race.Do("release UpArrow", "hold LeftArrow", "wait 1");
 			Assert.True(RaceRun.Player.GetComponent<VehicleTrackData>().Trasversal < across - 0.2f);

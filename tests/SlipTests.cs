@@ -159,10 +159,13 @@ public class SlipTests
 		{
 			TrafficCar fast = Traffic(0, 360f, 3, 150f), slow = Traffic(1, 440f, 3, 100f);
 			TrafficCar ahead = Traffic(0, 760f, 2, 100f), behind = Traffic(1, 705f, 2, 150f);
+			// oncoming (toward the start): the car it reaches is at a lower track position, in the sensor's REAR
+			TrafficCar fastOncoming = Traffic(0, 2580f, 0, 150f), slowOncoming = Traffic(1, 2500f, 0, 100f);
 			race.Do("wait 2");
 			Assert.True(ahead.trackData.Trasversal < 0.3f);
 			race.Do("wait 4");
 			Assert.True(fast.trackData.Trasversal < 0.5f && slow.trackData.Trasversal > 0.7f);
+			Assert.True(fastOncoming.trackData.Trasversal > -0.5f && slowOncoming.trackData.Trasversal < -0.7f);
 		}
 	}
 

@@ -104,8 +104,9 @@ public class VehicleAIBase : VehicleInputs
 	}
 }
 
-// The nearest vehicle (racing car or traffic car) in each region around the car, in the car's frame:
-// x to the right, z forward, metres. Recomputed once a frame.
+// The nearest vehicle (racing car or traffic car) in each region around the car, in the track's frame at the
+// car (its VehicleTrackData's TokenTangent, else the car's forward): z along the track, x to its right, metres.
+// So a car driving against the track has the cars ahead of it in REAR. Recomputed once a frame.
 public class VehicleAISensor : MonoBehaviour
 {
 	public enum Region { FW, FL, FR, L, R, FRONT, REAR, WING_LEFT, WING_RIGHT, NearBackMid, NearBackSides }
@@ -166,7 +167,8 @@ public class VehicleAISensor : MonoBehaviour
 			vehicle = t.GetComponent<VehiclePhysicsBase>() != null ? t.gameObject : gameObject;
 		}
 		Transform me = vehicle.transform;
-		Vector3 fwd = me.forward;
+		VehicleTrackData trackData = vehicle.GetComponent<VehicleTrackData>();
+		Vector3 fwd = trackData != null ? (Vector3)trackData.TokenTangent : me.forward;
 		fwd.y = 0f;
 		fwd.Normalize();
 		Vector3 right = new Vector3(fwd.z, 0f, -fwd.x);
