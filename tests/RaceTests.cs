@@ -150,7 +150,11 @@ public class RaceTests
 			race.Do("key P", "wait 1");
 			Assert.DoesNotContain("PAUSED", race.Screen());
 			Assert.True(RaceRun.TrackPos > at + 10f);
-			race.Do("click btPause", "click btPlayPopup", "wait 0.5");
+			race.Do("click btPause");
+			Assert.Contains("btPlay up", race.Screen());
+			race.Do("click btPlay", "wait 0.5");
+			Assert.Contains("btPause", race.Screen());
+			Assert.DoesNotContain("btPlay up", race.Screen());
 			Assert.True(RaceRun.Manager.GameplayTime > time + 1.4f);
 			race.Do("click btPause", "click btRestart");
 			Assert.Contains("tfPopup \"Are you sure?\"", race.Screen());

@@ -20,8 +20,15 @@ public class TimeSource
 	public bool IsPaused { get { return paused; } }
 	public float TimeMultiplier { get { return multiplier; } set { multiplier = value < 0f ? 0f : value; Apply(); } }
 
-	public void Pause() { paused = true; deltaTime = 0f; Apply(); }
-	public void Resume() { paused = false; Apply(); }
+	public void Pause() { bool was = paused; paused = true; deltaTime = 0f; Apply(); if (!was) Tell("OnPause"); }
+	public void Resume() { bool was = paused; paused = false; Apply(); if (was) Tell("OnResume"); }
+
+	// The level hears the clock stop and start again (the interface swaps its pause and play buttons).
+	static void Tell(string message)
+	{
+		if (LevelRoot.Instance != null)
+			LevelRoot.Instance.BroadcastMessage(message, SendMessageOptions.DontRequireReceiver);
+	}
 
 	void Apply() { Time.timeScale = paused ? 0f : multiplier; }
 
