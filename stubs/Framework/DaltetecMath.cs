@@ -80,21 +80,10 @@ namespace DALTETEC.Math
 
 		public static DALTETECQuaternion identity { get { return new DALTETECQuaternion(0f, 0f, 0f, 1f); } }
 
-		// angle in degrees, as Unity's Quaternion.AngleAxis
-		public static DALTETECQuaternion AngleAxis(float angle, DALTETECVector3 axis)
-		{
-			DALTETECQuaternion q = identity;
-			q.SetAngleAxis(angle, axis);
-			return q;
-		}
+		// angle in degrees, as Unity's Quaternion.AngleAxis; the rotations are computed by the engine's Quaternion
+		public static DALTETECQuaternion AngleAxis(float angle, DALTETECVector3 axis) { return (DALTETECQuaternion)Quaternion.AngleAxis(angle, axis); }
 
-		public void SetAngleAxis(float angle, DALTETECVector3 axis)
-		{
-			axis.Normalize();
-			float h = angle * DALTETECMath.ToRadians * 0.5f;
-			float s = DALTETECMath.Sin(h);
-			x = axis.x * s; y = axis.y * s; z = axis.z * s; w = DALTETECMath.Cos(h);
-		}
+		public void SetAngleAxis(float angle, DALTETECVector3 axis) { this = AngleAxis(angle, axis); }
 
 		public void Normalize()
 		{
@@ -105,40 +94,11 @@ namespace DALTETEC.Math
 
 		public void Rotate(DALTETECVector3 v, out DALTETECVector3 result) { result = this * v; }
 
-		public static DALTETECQuaternion Slerp(DALTETECQuaternion a, DALTETECQuaternion b, float t)
-		{
-			if (t < 0f) t = 0f; else if (t > 1f) t = 1f;
-			float cos = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-			if (cos < 0f) { cos = -cos; b = new DALTETECQuaternion(-b.x, -b.y, -b.z, -b.w); }
-			float ka, kb;
-			if (cos > 0.9995f) { ka = 1f - t; kb = t; }
-			else
-			{
-				float ang = (float)System.Math.Acos(cos), sin = (float)System.Math.Sin(ang);
-				ka = (float)System.Math.Sin((1f - t) * ang) / sin;
-				kb = (float)System.Math.Sin(t * ang) / sin;
-			}
-			DALTETECQuaternion r = new DALTETECQuaternion(a.x * ka + b.x * kb, a.y * ka + b.y * kb, a.z * ka + b.z * kb, a.w * ka + b.w * kb);
-			r.Normalize();
-			return r;
-		}
+		public static DALTETECQuaternion Slerp(DALTETECQuaternion a, DALTETECQuaternion b, float t) { return (DALTETECQuaternion)Quaternion.Slerp((Quaternion)a, (Quaternion)b, t); }
 
-		public static DALTETECQuaternion operator *(DALTETECQuaternion a, DALTETECQuaternion b)
-		{
-			return new DALTETECQuaternion(
-				a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
-				a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
-				a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
-				a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
-		}
+		public static DALTETECQuaternion operator *(DALTETECQuaternion a, DALTETECQuaternion b) { return (DALTETECQuaternion)((Quaternion)a * (Quaternion)b); }
 
-		public static DALTETECVector3 operator *(DALTETECQuaternion q, DALTETECVector3 v)
-		{
-			// v + 2w(u x v) + 2u x (u x v), u = (x, y, z)
-			DALTETECVector3 u = new DALTETECVector3(q.x, q.y, q.z);
-			DALTETECVector3 t = DALTETECVector3.Cross(u, v) * 2f;
-			return v + t * q.w + DALTETECVector3.Cross(u, t);
-		}
+		public static DALTETECVector3 operator *(DALTETECQuaternion q, DALTETECVector3 v) { return (Quaternion)q * (Vector3)v; }
 
 		public static explicit operator Quaternion(DALTETECQuaternion q) { return new Quaternion(q.x, q.y, q.z, q.w); }
 		public static explicit operator DALTETECQuaternion(Quaternion q) { return new DALTETECQuaternion(q.x, q.y, q.z, q.w); }
@@ -163,36 +123,7 @@ namespace DALTETEC.Math
 
 		public DALTETECQuaternion rotation
 		{
-			get
-			{
-				DALTETECVector3 a = xAxis, b = yAxis, c = zAxis;
-				// column matrix [a b c]: m[row][col]
-				float m00 = a.x, m10 = a.y, m20 = a.z, m01 = b.x, m11 = b.y, m21 = b.z, m02 = c.x, m12 = c.y, m22 = c.z;
-				DALTETECQuaternion q;
-				float tr = m00 + m11 + m22;
-				if (tr > 0f)
-				{
-					float s = (float)System.Math.Sqrt(tr + 1f) * 2f;
-					q = new DALTETECQuaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s);
-				}
-				else if (m00 > m11 && m00 > m22)
-				{
-					float s = (float)System.Math.Sqrt(1f + m00 - m11 - m22) * 2f;
-					q = new DALTETECQuaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
-				}
-				else if (m11 > m22)
-				{
-					float s = (float)System.Math.Sqrt(1f + m11 - m00 - m22) * 2f;
-					q = new DALTETECQuaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s);
-				}
-				else
-				{
-					float s = (float)System.Math.Sqrt(1f + m22 - m00 - m11) * 2f;
-					q = new DALTETECQuaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
-				}
-				q.Normalize();
-				return q;
-			}
+			get { return (DALTETECQuaternion)Quaternion.FromBasis(xAxis, yAxis, zAxis); }
 			set
 			{
 				hasAxes = true;
