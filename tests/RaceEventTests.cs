@@ -28,15 +28,6 @@ public class RaceEventTests
 		void StartCamShake(GameCamera.ShakeData data) { shake = data; }
 	}
 
-	// Puts a car at a track position and transversal, facing along the road at this speed (m/s).
-	static void Put(GameObject car, float trackPos, float trasversal, float speed)
-	{
-		Quaternion rot;
-		car.transform.position = Scenes.OnTrack(trackPos, trasversal, out rot) + Vector3.up * 0.5f;
-		car.transform.rotation = rot;
-		car.rigidbody.velocity = rot * Vector3.forward * speed;
-	}
-
 	[Fact]
 	public void RivalsDriveAreBalancedAgainstThePlayerOvertakeAndUseTurbo()
 	{
@@ -53,8 +44,8 @@ public class RaceEventTests
 				Assert.Equal(speedRef * skills[n - 1].minSkill, Limit(n), 3);
 			}
 			// a rival 40 m behind the player speeds up to speedRef·maxSkill, catches it and passes it on the left
-			Put(RaceRun.Player, 250f, 0.25f, 25f);
-			Put(RaceRun.Rival(1), 210f, 0.25f, 45f);
+			RaceRun.Put(RaceRun.Player, 250f, 0.25f, 25f);
+			RaceRun.Put(RaceRun.Rival(1), 210f, 0.25f, 45f);
 			race.Do("wait 0.1");
 			Assert.Equal(speedRef * skills[0].maxSkill, Limit(1), 3);
 			Assert.True(race.Until(() => TrackPos(RaceRun.Rival(1)) > RaceRun.TrackPos + 5f, 5f));
@@ -72,7 +63,7 @@ public class RaceEventTests
 		{
 			race.UntilGo();
 			race.Do("hold UpArrow");
-			Put(RaceRun.Player, 300f, 0f, 40f);
+			RaceRun.Put(RaceRun.Player, 300f, 0f, 40f);
 			float range = TrafficManager.Instance.trackPosRangeMax, now = Now;
 			// oncoming cars appear at the far end of the range (40 m) on the left lanes
 			Assert.True(race.Until(() => Spawned(-1f, now) != null, 3.5f));
@@ -161,7 +152,7 @@ public class RaceEventTests
 			Assert.True(race.Until(() => RaceRun.Manager.Score == 200, 5f));
 			// the rivals pass in order: when the fifth car of six passes, the sixth is eliminated
 			for (int n = 1; n <= 5; n++)
-				Put(RaceRun.Rival(n), 596f - 6f * n, RaceRun.Rival(n).GetComponent<VehicleTrackData>().Trasversal, 30f);
+				RaceRun.Put(RaceRun.Rival(n), 596f - 6f * n, RaceRun.Rival(n).GetComponent<VehicleTrackData>().Trasversal, 30f);
 			race.Do("wait 1.2");
 			for (int n = 1; n <= 5; n++)
 				Assert.Equal(n == 5, Eliminated(n));
@@ -169,8 +160,8 @@ public class RaceEventTests
 			Assert.Equal(0f, RaceRun.Rival(5).GetComponent<HighRoadVehicleAi>().limitSpeed);
 			// at checkpoint 2 the fourth car eliminates the fifth: the player, which ends the race
 			for (int n = 1; n <= 4; n++)
-				Put(RaceRun.Rival(n), 1096f - 6f * n, RaceRun.Rival(n).GetComponent<VehicleTrackData>().Trasversal, 30f);
-			Put(RaceRun.Player, 1050f, 0f, 30f);
+				RaceRun.Put(RaceRun.Rival(n), 1096f - 6f * n, RaceRun.Rival(n).GetComponent<VehicleTrackData>().Trasversal, 30f);
+			RaceRun.Put(RaceRun.Player, 1050f, 0f, 30f);
 			race.Do("wait 1.2");
 			Assert.Equal(TR3_GameManager.GameOverTypes.Eliminated, RaceRun.Manager.GameOverType);
 			Assert.Equal(TR3_GameManager.GameStates.EndBad, RaceRun.Manager.GameState);
@@ -186,7 +177,7 @@ public class RaceEventTests
 		{
 			race.UntilGo();
 			// at 180 km/h through the 160 km/h trap: the flyer with the speed, the side camera, the speed added to the score
-			Put(RaceRun.Player, 880f, 0f, 50f);
+			RaceRun.Put(RaceRun.Player, 880f, 0f, 50f);
 			race.Do("wait 0.5");
 			string screen = race.Screen();
 			Assert.Contains("tfLabel \"SPEED TRAP ACTIVATED!\"", screen);
@@ -205,7 +196,7 @@ public class RaceEventTests
 		using (RaceRun race = new RaceRun())
 		{
 			race.UntilGo();
-			Put(RaceRun.Player, 300f, 0f, 40f);
+			RaceRun.Put(RaceRun.Player, 300f, 0f, 40f);
 			float now = Now;
 			Assert.True(race.Until(() => Spawned(-1f, now) != null, 3.5f));
 			TrafficCar oncoming = Spawned(-1f, now);
@@ -213,7 +204,7 @@ public class RaceEventTests
 			ShakeListener camera = GameCamera.Instance.gameObject.AddComponent<ShakeListener>();
 			// head on, both driving into it (a second after its spawn, when it takes damage): both are hurt, the camera shakes
 			race.Do("wait 1");
-			Put(RaceRun.Player, oncoming.TrackPosition - 6f, -0.25f, 30f);
+			RaceRun.Put(RaceRun.Player, oncoming.TrackPosition - 6f, -0.25f, 30f);
 			oncoming.rigidbody.velocity = oncoming.transform.forward * 15f;
 			race.Do("wait 0.3");
 			Assert.InRange(player.Energy, 20f, 95f);
@@ -222,13 +213,13 @@ public class RaceEventTests
 			// more hits wreck it: an explosion, and it stays where it stopped
 			for (int hit = 0; hit < 5 && car.Energy > 0f; hit++)
 			{
-				Put(RaceRun.Player, oncoming.TrackPosition - 15f, -0.25f, 30f);
+				RaceRun.Put(RaceRun.Player, oncoming.TrackPosition - 15f, -0.25f, 30f);
 				race.Do("wait 0.6");
 			}
 			Assert.Equal(0f, car.Energy);
 			Assert.NotNull(oncoming.transform.Find("fx_traffic_explosion(Clone)"));
 			Assert.False(oncoming.GetComponent<VehicleRestore>().enabled);
-			Put(RaceRun.Player, oncoming.TrackPosition + 20f, 0.25f, 30f);
+			RaceRun.Put(RaceRun.Player, oncoming.TrackPosition + 20f, 0.25f, 30f);
 			race.Do("wait 1");
 			Assert.True(oncoming.rigidbody.velocity.magnitude < 0.5f);
 			Assert.Empty(EngineHost.Errors);
@@ -243,23 +234,23 @@ public class RaceEventTests
 		using (RaceRun race = new RaceRun())
 		{
 			race.UntilGo();
-			Put(RaceRun.Player, 1800f, 0f, 30f);
+			RaceRun.Put(RaceRun.Player, 1800f, 0f, 30f);
 			// checkpoint 3 of six cars: second place through it eliminates nobody, third place everyone behind
-			Put(RaceRun.Rival(1), 1695f, -0.75f, 30f);
+			RaceRun.Put(RaceRun.Rival(1), 1695f, -0.75f, 30f);
 			race.Do("wait 0.5");
 			for (int n = 1; n <= 5; n++)
 				Assert.False(Eliminated(n));
-			Put(RaceRun.Rival(2), 1695f, -0.75f, 30f);
+			RaceRun.Put(RaceRun.Rival(2), 1695f, -0.75f, 30f);
 			race.Do("wait 0.5");
 			for (int n = 1; n <= 5; n++)
 				Assert.Equal(n >= 3, Eliminated(n));
 			Assert.False(GameObject.Find("_checkpoint3").GetComponent<EliminationCheckpoint>().isActive);
 			Assert.Equal(TR3_GameManager.GameStates.Race, RaceRun.Manager.GameState);
 			// eliminated cars keep their places: at checkpoint 4 the second of the six (the player) eliminates the third
-			Put(RaceRun.Rival(1), 2195f, -0.75f, 30f);
+			RaceRun.Put(RaceRun.Rival(1), 2195f, -0.75f, 30f);
 			race.Do("wait 0.5");
 			Assert.False(Eliminated(2));
-			Put(RaceRun.Player, 2190f, 0f, 30f);
+			RaceRun.Put(RaceRun.Player, 2190f, 0f, 30f);
 			race.Do("wait 0.5");
 			Assert.True(Eliminated(2));
 			Assert.False(Eliminated(1));
@@ -275,7 +266,7 @@ public class RaceEventTests
 		{
 			race.UntilGo();
 			// second through checkpoint 1, behind a rival: no flyer, no points
-			Put(RaceRun.Rival(1), 598f, -0.75f, 45f);
+			RaceRun.Put(RaceRun.Rival(1), 598f, -0.75f, 45f);
 			race.Drive(RaceRun.Player, 590f, 0.6f, 2f);
 			Assert.True(TrackPos(RaceRun.Rival(1)) > RaceRun.TrackPos);
 			Assert.Equal(0, RaceRun.Manager.Score);
@@ -294,17 +285,17 @@ public class RaceEventTests
 		{
 			race.UntilGo();
 			// a rival speeding through it: nothing
-			Put(RaceRun.Rival(1), 880f, -0.75f, 55f);
+			RaceRun.Put(RaceRun.Rival(1), 880f, -0.75f, 55f);
 			race.Do("wait 0.6");
 			Assert.DoesNotContain("SPEED TRAP ACTIVATED!", race.Screen());
 			Assert.DoesNotContain("SPEED TRAP MISSED!", race.Screen());
 			// the player at 150 km/h: the missed flyer; a second pass, fast, finds the trap spent
-			Put(RaceRun.Player, 880f, 0f, 150f / 3.6f);
+			RaceRun.Put(RaceRun.Player, 880f, 0f, 150f / 3.6f);
 			race.Do("wait 0.6");
 			string screen = race.Screen();
 			Assert.Contains("tfLabel \"SPEED TRAP MISSED!\"", screen);
 			Assert.Contains("tfLabel \"Reach at least\"", screen);
-			Put(RaceRun.Player, 880f, 0.6f, 55f);
+			RaceRun.Put(RaceRun.Player, 880f, 0.6f, 55f);
 			race.Do("wait 2");
 			Assert.DoesNotContain("SPEED TRAP ACTIVATED!", race.Screen());
 			Assert.Equal(0, RaceRun.Manager.Score);
@@ -328,7 +319,7 @@ public class RaceEventTests
 			Assert.Equal(1f, player.Energy);
 			Assert.True(player.Enabled);
 			// a car going our way (spawned ahead of the player)
-			Put(RaceRun.Player, 300f, 0f, 40f);
+			RaceRun.Put(RaceRun.Player, 300f, 0f, 40f);
 			float now = Now;
 			Assert.True(race.Until(() => Spawned(1f, now) != null, 7f));
 			TrafficCar ahead = Spawned(1f, now);
@@ -336,12 +327,12 @@ public class RaceEventTests
 			race.Do("wait 1");
 			// a rival ramming a traffic car shoves it but does it no harm
 			float speed = ahead.rigidbody.velocity.magnitude;
-			Put(RaceRun.Rival(1), ahead.TrackPosition - 8f, ahead.trackData.Trasversal, 30f);
+			RaceRun.Put(RaceRun.Rival(1), ahead.TrackPosition - 8f, ahead.trackData.Trasversal, 30f);
 			race.Do("wait 0.6");
 			Assert.True(ahead.rigidbody.velocity.magnitude > speed + 5f);
 			Assert.Equal(100f, car.Energy);
 			// the player ramming it from behind: the car it drove into takes the hit, the player nothing
-			Put(RaceRun.Player, ahead.TrackPosition - 8f, ahead.trackData.Trasversal, 30f);
+			RaceRun.Put(RaceRun.Player, ahead.TrackPosition - 8f, ahead.trackData.Trasversal, 30f);
 			race.Do("wait 0.6");
 			Assert.InRange(car.Energy, 65f, 99f);
 			Assert.Equal(1f, player.Energy);

@@ -72,12 +72,15 @@ public class RaceRun : GameRun
 	// Puts a car at a track position on its lane, facing along the road at the speed it had.
 	public static void Place(GameObject chassis, float trackPos)
 	{
-		VehicleTrackData data = chassis.GetComponent<VehicleTrackData>();
+		Put(chassis, trackPos, chassis.GetComponent<VehicleTrackData>().Trasversal, chassis.rigidbody.velocity.magnitude);
+	}
+
+	// Puts a car at a track position and transversal, facing along the road at this speed (m/s).
+	public static void Put(GameObject car, float trackPos, float trasversal, float speed)
+	{
 		Quaternion rot;
-		Vector3 pos = Scenes.OnTrack(trackPos, data.Trasversal, out rot);
-		Rigidbody body = chassis.GetComponent<Rigidbody>();
-		chassis.transform.position = pos + Vector3.up * 0.5f;
-		chassis.transform.rotation = rot;
-		body.velocity = rot * Vector3.forward * body.velocity.magnitude;
+		car.transform.position = Scenes.OnTrack(trackPos, trasversal, out rot) + Vector3.up * 0.5f;
+		car.transform.rotation = rot;
+		car.rigidbody.velocity = rot * Vector3.forward * speed;
 	}
 }
