@@ -21,6 +21,13 @@ public class RaceEventTests
 
 	static float Now { get { return TimeManager.Instance.MasterSource.TotalTime; } }
 
+	// Hears what a car hits.
+	class HitListener : MonoBehaviour
+	{
+		public GameObject hit;
+		void OnCollisionEnter(Collision collision) { hit = collision.gameObject; }
+	}
+
 	// Hears what the camera is asked to do.
 	class ShakeListener : MonoBehaviour
 	{
@@ -300,6 +307,25 @@ public class RaceEventTests
 			Assert.DoesNotContain("SPEED TRAP ACTIVATED!", race.Screen());
 			Assert.Equal(0, RaceRun.Manager.Score);
 			Assert.Empty(EngineHost.Errors);
+		}
+	}
+
+	[Fact]
+	public void CarsSideBySideInAdjacentLanesOfTheBendDoNotTouch()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			HitListener player = RaceRun.Player.AddComponent<HitListener>();
+			// half way round the bend, both turned 45°: 4 m apart centre to centre, 2.1 m of road between them
+			RaceRun.Put(RaceRun.Player, 1357f, 0.25f, 30f);
+			RaceRun.Put(RaceRun.Rival(1), 1357f, -0.25f, 30f);
+			race.Do("wait 0.1");
+			Assert.Null(player.hit);
+			// closer than their width they do
+			RaceRun.Put(RaceRun.Rival(1), 1357f, 0.05f, 30f);
+			race.Do("wait 0.1");
+			Assert.Same(RaceRun.Rival(1), player.hit);
 		}
 	}
 

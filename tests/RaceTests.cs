@@ -247,6 +247,21 @@ public class RaceTests
 	}
 
 	[Fact]
+	public void ACarRunningStraightOnAtTheBendKeepsTheBendsTrackPositionAndDoesNotFinish()
+	{
+		using (RaceRun race = new RaceRun())
+		{
+			race.UntilGo();
+			RaceRun.Put(RaceRun.Player, 1150f, 0f, 60f);
+			race.Do("hold UpArrow", "wait 12");
+			Assert.True(RaceRun.Player.transform.position.z > 1450f);
+			Assert.InRange(RaceRun.TrackPos, 1200f, 1520f);
+			Assert.True(RaceRun.Player.GetComponent<VehicleTrackData>().Trasversal < -1f);
+			Assert.Equal(TR3_GameManager.GameStates.Race, RaceRun.Manager.GameState);
+		}
+	}
+
+	[Fact]
 	public void PointsWonAreTakenBackByRestartAndAddUpOnTheRewardPage()
 	{
 		using (RaceRun race = new RaceRun(0, true, "ts=0"))

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine): plain physics. Rigidbodies move by their velocity; box colliders are world-space
-// axis-aligned boxes and sphere colliders spheres; overlaps give trigger and collision messages and push bodies apart.
+// Stand-in for the Unity engine (UnityEngine): plain physics. Rigidbodies move by their velocity; box colliders are boxes turned
+// with their transforms and sphere colliders spheres; overlaps give trigger and collision messages and push bodies apart.
+// Raycasts, OverlapSphere and bounds use the world-space axis-aligned box around a turned box.
 using System;
 using System.Collections.Generic;
 
@@ -115,6 +116,7 @@ namespace UnityEngine
 		internal virtual bool IsSphere { get { return false; } }
 		internal virtual Vector3 WorldCenter() { return transform.position; }
 		internal virtual Vector3 HalfSize() { return Vector3.zero; }
+		internal virtual Vector3 Extents() { return HalfSize(); }
 	}
 
 	public class BoxCollider : Collider
@@ -122,10 +124,16 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
 		internal override Vector3 WorldCenter() { return transform.TransformPoint(center); }
+		// Half size along the box's own axes.
+		internal override Vector3 Extents()
+		{
+			Vector3 s = transform.lossyScale;
+			return new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), Mathf.Abs(size.z * s.z)) * 0.5f;
+		}
 		// Half size of the world-space axis-aligned box around the (possibly rotated) box.
 		internal override Vector3 HalfSize()
 		{
-			Vector3 s = transform.lossyScale, h = new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), Mathf.Abs(size.z * s.z)) * 0.5f;
+			Vector3 h = Extents();
 			Quaternion q = transform.rotation;
 			Vector3 r = q * Vector3.right, u = q * Vector3.up, f = q * Vector3.forward;
 			return new Vector3(
@@ -191,8 +199,9 @@ namespace UnityEngine
 			return x < y ? (x << 32) | (uint)y : (y << 32) | (uint)x;
 		}
 
-		// A collider as seen this step: world centre and half size (a sphere's radius in every component).
-		sealed class Shape { public Collider c; public Rigidbody rb; public Vector3 center, half; public bool sphere; }
+		// A collider as seen this step: world centre, half size of the axis-aligned box around it (a sphere's radius in every
+		// component), and for a box its own unit axes and half size along them.
+		sealed class Shape { public Collider c; public Rigidbody rb; public Vector3 center, half, ext; public Vector3[] axes; public bool sphere; }
 		static List<Shape> Shapes()
 		{
 			List<Shape> list = new List<Shape>();
@@ -201,7 +210,12 @@ namespace UnityEngine
 					foreach (Component comp in go.components)
 					{
 						Collider c = comp as Collider;
-						if (c != null && c.enabledSelf && !c.destroyed) list.Add(new Shape { c = c, rb = c.attachedRigidbody, center = c.WorldCenter(), half = c.HalfSize(), sphere = c.IsSphere });
+						if (c != null && c.enabledSelf && !c.destroyed)
+						{
+							Quaternion q = c.transform.rotation;
+							list.Add(new Shape { c = c, rb = c.attachedRigidbody, center = c.WorldCenter(), half = c.HalfSize(), ext = c.Extents(), sphere = c.IsSphere,
+								axes = new Vector3[] { q * Vector3.right, q * Vector3.up, q * Vector3.forward } });
+						}
 					}
 			return list;
 		}
@@ -222,25 +236,57 @@ namespace UnityEngine
 			}
 			if (a.sphere)
 			{
-				Vector3 q = Vector3.Max(cb - eb, Vector3.Min(cb + eb, ca)), d = ca - q;
+				Vector3 q = Closest(b, ca), d = ca - q;
 				float dist = d.magnitude;
 				point = q;
 				if (dist > 1e-6f) { normal = d / dist; return ea.x - dist; }
-				return BoxAxis(ca - cb, eb + Vector3.one * ea.x, out normal);
+				return BoxAxis(b, ca - cb, b.ext + Vector3.one * ea.x, out normal);
 			}
-			point = (Vector3.Max(ca - ea, cb - eb) + Vector3.Min(ca + ea, cb + eb)) * 0.5f;
-			return BoxAxis(ca - cb, ea + eb, out normal);
+			point = (Closest(a, cb) + Closest(b, ca)) * 0.5f;
+			return BoxBox(a, b, out normal);
 		}
-		// For a box of half size e around the origin: how deep p is inside, along the axis where it is least deep.
-		static float BoxAxis(Vector3 p, Vector3 e, out Vector3 normal)
+		// For box b and an offset p from its centre, within half sizes e along its axes: how deep p is inside, along the axis
+		// where it is least deep.
+		static float BoxAxis(Shape b, Vector3 p, Vector3 e, out Vector3 normal)
 		{
 			float depth = float.MaxValue; normal = Vector3.up;
 			for (int i = 0; i < 3; i++)
 			{
-				float d = e[i] - Mathf.Abs(p[i]);
-				if (d < depth) { depth = d; normal = Vector3.zero; normal[i] = p[i] >= 0f ? 1f : -1f; }
+				float pi = Vector3.Dot(p, b.axes[i]), d = e[i] - Mathf.Abs(pi);
+				if (d < depth) { depth = d; normal = pi >= 0f ? b.axes[i] : -b.axes[i]; }
 			}
 			return depth;
+		}
+		// The point of box s nearest to p.
+		static Vector3 Closest(Shape s, Vector3 p)
+		{
+			Vector3 q = s.center, d = p - s.center;
+			for (int i = 0; i < 3; i++)
+				q += s.axes[i] * Mathf.Clamp(Vector3.Dot(d, s.axes[i]), -s.ext[i], s.ext[i]);
+			return q;
+		}
+		// Two turned boxes, by separating axes (the six face normals and the nine edge crossings): the least overlap and
+		// its axis from b towards a. Edge axes win only when clearly shallower than a face.
+		static float BoxBox(Shape a, Shape b, out Vector3 normal)
+		{
+			Vector3 d = a.center - b.center;
+			float depth = float.MaxValue, best = float.MaxValue;
+			normal = Vector3.up;
+			for (int k = 0; k < 15; k++)
+			{
+				Vector3 l = k < 3 ? a.axes[k] : k < 6 ? b.axes[k - 3] : Vector3.Cross(a.axes[(k - 6) / 3], b.axes[(k - 6) % 3]);
+				float len = l.magnitude;
+				if (len < 1e-3f) continue;
+				l /= len;
+				float dl = Vector3.Dot(d, l), o = Reach(a, l) + Reach(b, l) - Mathf.Abs(dl), score = k < 6 ? o : o + Skin;
+				if (score < best) { best = score; depth = o; normal = dl >= 0f ? l : -l; }
+			}
+			return depth;
+		}
+		// Half the length of box s projected on the unit axis l.
+		static float Reach(Shape s, Vector3 l)
+		{
+			return Mathf.Abs(Vector3.Dot(s.axes[0], l)) * s.ext.x + Mathf.Abs(Vector3.Dot(s.axes[1], l)) * s.ext.y + Mathf.Abs(Vector3.Dot(s.axes[2], l)) * s.ext.z;
 		}
 
 		static void Send(Collider c, string message, object arg)

@@ -108,7 +108,8 @@ public class TrackBranch : IComparable<TrackBranch>, IComparable
 	}
 
 	// distance along the branch of the centre-line point nearest to p; sqrDist its squared distance
-	public float Project(Vector3 p, out float sqrDist)
+	// (the end segments run on past an open end, where no other branch continues the road)
+	public float Project(Vector3 p, bool openStart, bool openEnd, out float sqrDist)
 	{
 		float best = 0f;
 		sqrDist = float.MaxValue;
@@ -117,8 +118,8 @@ public class TrackBranch : IComparable<TrackBranch>, IComparable
 			Vector3 d = points[i + 1] - points[i];
 			float len2 = d.sqrMagnitude;
 			float t = len2 > 0f ? Vector3.Dot(p - points[i], d) / len2 : 0f;
-			if (t < 0f && i > 0) t = 0f;
-			if (t > 1f && i < points.Length - 2) t = 1f;
+			if (t < 0f && (i > 0 || !openStart)) t = 0f;
+			if (t > 1f && (i < points.Length - 2 || !openEnd)) t = 1f;
 			float sq = (p - (points[i] + d * t)).sqrMagnitude;
 			if (sq < sqrDist)
 			{
@@ -235,6 +236,15 @@ public class Track : MonoBehaviour
 		return any;
 	}
 
+	// whether another branch than b holds track position pos
+	bool Continues(TrackBranch b, float pos)
+	{
+		foreach (TrackBranch other in branches)
+			if (other != b && pos >= other.startLength && pos <= other.startLength + other.Length)
+				return true;
+		return false;
+	}
+
 	// Projects a world point onto the nearest branch of the mask (any branch if none matches).
 	public bool Project(Vector3 p, int branchesMask, out TrackBranch branch, out float trackPos, out float trasv, out Token token, out Vector3 tangent)
 	{
@@ -248,7 +258,7 @@ public class Track : MonoBehaviour
 				if (pass == 0 && (b.mask & branchesMask) == 0)
 					continue;
 				float sq;
-				float bs = b.Project(p, out sq);
+				float bs = b.Project(p, !Continues(b, b.startLength), !Continues(b, b.startLength + b.Length), out sq);
 				if (sq < best)
 				{
 					best = sq;
