@@ -33,7 +33,10 @@ public static partial class Scenes
 		coreManagers.AddComponent<SoundsManager>();
 		interfaceObject.AddComponent<TR3_Interface>();
 		Placeholders(soundsManager.AddComponent<TR3_SoundsManager>());
-		gameManagers.AddComponent<TR3_GameManager>();
+		TR3_GameManager gameManager = gameManagers.AddComponent<TR3_GameManager>();
+		// the inspector's car looks, which LoadAsset serves when the asset bundle can't be had
+		for (int i = 1; i <= 6; i++)
+			typeof(TR3_GameManager).GetField("Livery" + i + "Prefab").SetValue(gameManager, EngineHost.Assets["Livery" + i]);
 		CarMaterialsManager carMaterials = gameManagers.AddComponent<CarMaterialsManager>();
 		carMaterials.vegasCubemap = new Cubemap { name = "vegas_sky" };
 		carMaterials.defaultCubemap = new Cubemap { name = "sky" };

@@ -27,9 +27,10 @@ public class AnimEvents : MonoBehaviour {
 				if(collider.name == name)
 				{
                     Debug.Log("found");
-					// This switches on the whole GameObject, while DisableCollider only switches
-					// off the Collider component, so the two calls do not undo each other.
+					// This switches on the whole GameObject and the Collider component that
+					// DisableCollider switches off.
 					collider.gameObject.active = true;
+					collider.enabled = true;
 				}
 			}
 	}

@@ -187,9 +187,9 @@ public class AutoDriftController : MonoBehaviour
                 {
                     slideAccumulator = 0f;
                 }
-                // Accumulates per frame, so the limit of 3.5 is reached sooner at higher frame
-                // rates.
-                slideAccumulator += lateralSpeed;
+                // Accumulates the sideways slide over time, so the limit of 3.5 is the same at
+                // any frame rate.
+                slideAccumulator += lateralSpeed * TimeManager.Instance.MasterSource.DeltaTime;
 
                 if( Mathf.Abs(slideAccumulator) > slideAccumulatorLimit )
                 {
@@ -238,10 +238,11 @@ public class AutoDriftController : MonoBehaviour
             // 4000 along the car's up.
             if (angle > maxAngle && carUp.magnitude > 0f)
             {
-                rigidbody.AddTorque((angle - maxAngle) * strength * (Vector3)carUp);
-                // Damps angular velocity about that axis by 1-(1-0.9)^dt per call; this runs in
-                // Update yet uses the fixed time step.
-                rigidbody.AddTorque(-Vector3.Dot(rigidbody.angularVelocity, carUp) * (1f-DALTETECMath.Pow(1f-smoothing, Time.fixedDeltaTime)) * (Vector3)carUp, ForceMode.VelocityChange);
+                // This runs once a frame, so the torque is scaled to the physics steps the frame
+                // covers.
+                rigidbody.AddTorque((angle - maxAngle) * strength * (Time.deltaTime / Time.fixedDeltaTime) * (Vector3)carUp);
+                // Damps angular velocity about that axis by 1-(1-0.9)^dt per frame.
+                rigidbody.AddTorque(-Vector3.Dot(rigidbody.angularVelocity, carUp) * (1f-DALTETECMath.Pow(1f-smoothing, Time.deltaTime)) * (Vector3)carUp, ForceMode.VelocityChange);
             }
         }
     }

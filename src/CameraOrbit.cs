@@ -147,6 +147,7 @@ public class CameraOrbit : MonoBehaviour
         alpha = ClampAngle(angles.x, minAngle.y, maxAngle.y);
         beta = ClampAngle(angles.y, minAngle.x, maxAngle.x);
         r = Quaternion.Euler(alpha, beta, 0.0f);
+        offset = r * Vector3.forward;
         sourceOffset = offset * distance;
     }
     protected void StartDragging(Vector2 point)
@@ -207,8 +208,8 @@ public class CameraOrbit : MonoBehaviour
 
         // Grows the view so the target fills only screenArea rather than the whole screen, then
         // pulls the camera back along whichever axis needs more room.
-        float projectedHeight = targetHeight * camera.pixelWidth / screenArea.width;
-        float projectedWidth = targetWidth * camera.pixelHeight / screenArea.height;
+        float projectedHeight = targetHeight * camera.pixelHeight / screenArea.height;
+        float projectedWidth = targetWidth * camera.pixelWidth / screenArea.width;
         
         float targetToProjectedHeight = (projectedHeight - targetHeight) / tanfov;
         float targetToProjectedWidth = (projectedWidth - targetWidth) / targetTanHFov;

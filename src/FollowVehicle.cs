@@ -115,9 +115,9 @@ public class FollowVehicle : MonoBehaviour {
 
 	// starts from the current camera position and interpolates back to the normal offsets
 	public void ReturnToFollowCam(float time, float timeLenght) {
-		// Seeds the source offset with the camera's actual world offset, so the interpolation
-		// starts from where the camera is now.
-		sourceOffset = gameObject.transform.position - vehicle.gameObject.transform.position;
+		// Seeds the source offset with the camera's actual offset in the vehicle's frame, so the
+		// interpolation starts from where the camera is now.
+		sourceOffset = vehicle.gameObject.transform.InverseTransformDirection(gameObject.transform.position - vehicle.gameObject.transform.position);
 
 		SetupCamInterp(origSourceOffset, origTargetOffset, time, timeLenght);
 	}
@@ -402,7 +402,7 @@ public class FollowVehicle : MonoBehaviour {
 				dif.y = 0;
 				float finalDist = DALTETECMath.Min(dif.magnitude*5,25.0F);
 				Vector3 finalPos = gameObject.transform.position - dif.normalized*finalDist;
-				Vector3.Lerp(gameObject.transform.position,finalPos,currTime);
+				gameObject.transform.position = Vector3.Lerp(gameObject.transform.position,finalPos,currTime);
 				
 				desFOV = 80.0F;
 			}

@@ -126,9 +126,8 @@ public class HighRoadVehicleAi : MonoBehaviour {
 			float		dTandR = null == goFR ? dT + 150 : fcFR.TrackPosition - trackData.TrackPosition;
 			float		dTandL = null == goFL ? dT + 150 : fcFL.TrackPosition - trackData.TrackPosition;
 			
-			// This dereferences without a null check; a car ahead with neither physics component
-			// throws here.
-			float fcNeighbourSpeed = fcNeighbour.CurrentSpeed;
+			// A car ahead with neither physics component counts as standing still.
+			float fcNeighbourSpeed = null == fcNeighbour ? 0.0f : fcNeighbour.CurrentSpeed;
 			
 			// Se posso ed è conveniente causa safeDistance e troppa differenza velocità, evado con lo sterzo
 			if((vehiclePhysics.CurrentSpeed > fcNeighbourSpeed - 4) || ((vehiclePhysics.Speed*VehicleUtils.ToKmh) < 60) || (Vector3.Dot(goF.transform.forward, transform.forward) < 0)){

@@ -127,7 +127,7 @@ public class TR3_Achievements : MonoBehaviour
 	{
 		float trackPosition = a.GetComponent<VehicleTrackData>().TrackPosition;
 		float trackPosition2 = b.GetComponent<VehicleTrackData>().TrackPosition;
-		return (int)(trackPosition - trackPosition2);
+		return trackPosition.CompareTo(trackPosition2);
 	}
 
 	/// <summary>
@@ -626,6 +626,7 @@ public class TR3_Achievements : MonoBehaviour
 			value.done = !achievementBonusToDo;
 			missedBonusCount = 0;
 			currentBonus = 0;
+			bonus = 0;
 		}
 		if (dictionary.TryGetValue(AchievementType.SPEEDTRAP, out value))
 		{

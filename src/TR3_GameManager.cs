@@ -439,13 +439,14 @@ public class TR3_GameManager : MonoBehaviour
 			{
 				yield return new WaitForEndOfFrame();			
 			}
-			// A download error is only logged; assetsLoaded still becomes true, so a missing
-			// bundle surfaces later in LoadAsset.
+			// After a download error LoadAsset serves the inspector prefabs instead of the bundle.
 			if (www.error != null && www.error != "")
 			{
 				Debug.Log(www.error);
+				WithAssetBundles = false;
 			}
 			assetBundle = www.assetBundle;
+			www.Dispose();
 			yield return new WaitForEndOfFrame();
 		}
 		

@@ -146,9 +146,9 @@ public partial class TR3_Interface : FiniteStateMachine
 		MovieClip movieClip = evt.currentTarget as MovieClip;
 		movieClip.gotoAndStop("end");
 		movieClip.visible = false;
-		// Pays the scoreToAdd held at this moment, so a second good-speed flyer created before
-		// this one ends replaces the amount, and both flyers then pay the later value.
-		this.gameManager.AddToScore(this.scoreToAdd);
+		// Pays the amount this flyer shows, so a second good-speed flyer created before this one
+		// ends does not change it.
+		this.gameManager.AddToScore(int.Parse(movieClip.getChildByName<MovieClip>("mcScoreText").getChildByName<TextField>("tfLabel").text));
 		this.flyiersList.Remove(movieClip);
 		movieClip.parent.removeChild(movieClip);
 	}
@@ -170,10 +170,9 @@ public partial class TR3_Interface : FiniteStateMachine
 		MovieClip movieClip = new MovieClip("Flash/turbo_racing_3.swf:mcSvolazWrongWayClass");
 		this.localizationUtils.AddTranslationText(movieClip.getChildByName<MovieClip>("mcText").getChildByName<TextField>("tfLabel"), "{wrong_way}");
 		movieClip.name = "wrongWayFlyier";
-		// Both coordinates come from the screen width, so the vertical position grows with width
-		// rather than height.
+		// Centred across the screen, at 30% of its height.
 		movieClip.x = UnityEngine.Screen.width * 0.5f;
-		movieClip.y = UnityEngine.Screen.width * 0.3f;
+		movieClip.y = UnityEngine.Screen.height * 0.3f;
 		this.flyiersList.Add(movieClip);
 		// Unlike the other flyers this goes on the stage, not mcIngame, and has no end callback;
 		// it stays until StopWrongWayFlyier removes it by name.

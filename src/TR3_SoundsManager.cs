@@ -83,6 +83,7 @@ public class TR3_SoundsManager : MonoBehaviour
 
         if (src != null)
         {
+            src.volume = 1f;
             src.clip = gameClip;
 
             SoundsManager.Instance.PlaySource(src);
@@ -100,6 +101,7 @@ public class TR3_SoundsManager : MonoBehaviour
 
         if (src != null)
         {
+            src.volume = 1f;
             switch (soundType)
             {
                 case GeneralGameSounds.HurryUp:
@@ -189,8 +191,8 @@ public class TR3_SoundsManager : MonoBehaviour
                     }
 
                     src.clip = recklessDrive[recklessId];
-                    // Gives a volume from 0.4 to 1.0. It stays set on this pooled source after the
-                    // clip ends.
+                    // Gives a volume from 0.4 to 1.0; the next sound on this pooled source sets full
+                    // volume again.
                     src.volume = 0.4f + Random.Range(0, 0.6f);
                     break;
             }

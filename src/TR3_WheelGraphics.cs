@@ -49,8 +49,8 @@ public class TR3_WheelGraphics : MonoBehaviour {
     protected bool isActive;
 	
     /// <summary>
-    /// The trail objects are rebuilt around the same Polyline meshes rather than recreated from
-    /// scratch. The mesh data is kept, but old geometry no longer shows once the renderer is gone.
+    /// The trail objects are rebuilt around new, empty Polylines that start from the last point of
+    /// the old ones, so the marks drawn before are gone.
     /// </summary>
     private void ResetEffects() {
         ResetParticles();
@@ -58,6 +58,9 @@ public class TR3_WheelGraphics : MonoBehaviour {
         if (polylineGo!=null) {
             DestroyImmediate(polylineGo);
             
+            polyline = new Polyline(polyline.Mesh.name, polylinePoints, polyline.Back);
+            polyline.minDistBetweenPoints = 1.0f;
+            polylineActive = false;
             polylineGo=new GameObject(polyline.Mesh.name);
             polylineGo.transform.parent=LevelRoot.Instance.Root;
             
@@ -71,6 +74,9 @@ public class TR3_WheelGraphics : MonoBehaviour {
         if (specialPolylineGo!=null) {
             DestroyImmediate(specialPolylineGo);
             
+            specialPolyline = new Polyline(specialPolyline.Mesh.name, specialPolylinePoints, specialPolyline.Back);
+            specialPolyline.minDistBetweenPoints = 1.0f;
+            specialPolylineActive = false;
             specialPolylineGo=new GameObject(specialPolyline.Mesh.name);
             specialPolylineGo.transform.parent=LevelRoot.Instance.Root;
             
@@ -257,6 +263,8 @@ public class TR3_WheelGraphics : MonoBehaviour {
         polylinePoint.point = wcp.Position + DALTETECVector3.up * specialPolylineHeightOffset;
 
         polylinePoint.width = specialPolylineWidth;
+        polylinePoint.v = specialPolyline.Length * specialPolylineTextureMult;
+        polylinePoint.isFirst = false;
 
         if (specialPolylineActive) {
             // Nitro power at or below float.Epsilon counts as off. A segment starts on any value

@@ -406,8 +406,8 @@ public class TrafficCar : MonoBehaviour
         var carInRear = null == rearTrackGo ? null : rearTrackGo.GetComponent<TrafficCar>() as TrafficCar;
         float delta = null == carInFront ? 0.0f : (carInFront.TrackPosition - TrackPosition) * direction;
         float deltaRear = null == carInRear ? 0.0f : (carInRear.TrackPosition - TrackPosition) * direction;
-        // Index 0 is the left wing and index 1 the right wing. The lane-change checks below choose
-        // index 0 when the new lane number is higher and index 1 when it is lower.
+        // Index 0 is the left wing and index 1 the right wing. Lane numbers grow to the track's right,
+        // as the wings do whichever way the car drives, so a higher lane is checked on index 1.
         TrafficCar[] tangentCars = { ((null == tangentFrontGoGo) ? null : tangentFrontGoGo.GetComponent<TrafficCar>()), ((null == tangentRearGo) ? null : tangentRearGo.GetComponent<TrafficCar>()) };
         IVehiclePhysics[] vehicleCollidersPhysics = new IVehiclePhysics[ tangentCars.Length];
         IVehiclePhysics frontCarPhysics = null;
@@ -467,8 +467,8 @@ public class TrafficCar : MonoBehaviour
             if (relSpeedKmh > 0.0f) {
                 var surpassLane = GetSurpassLane(currentLane);
                 var mustMoveToAnotherLane = changeRoadLineEnabled && surpassLane > -1 && !IsChangingLane
-                    && null == tangentCars[surpassLane > currentLane ? 0 : 1]
-                    && (vehicleCollidersPhysics[surpassLane > currentLane ? 0 : 1] == null) && (controller.CurrentSpeed >= TrafficCar.minVelocityToChangeLane)
+                    && null == tangentCars[surpassLane > currentLane ? 1 : 0]
+                    && (vehicleCollidersPhysics[surpassLane > currentLane ? 1 : 0] == null) && (controller.CurrentSpeed >= TrafficCar.minVelocityToChangeLane)
                     && timeToJamming > TrafficCar.changeLaneDuration;
 
                 if (mustMoveToAnotherLane) {
@@ -495,8 +495,8 @@ public class TrafficCar : MonoBehaviour
             if (relSpeedKmh < 0.0f) {
                 var lowSpeedLane = GetLowSpeedLane(currentLane);
                 var mustMoveToAnotherLane = changeRoadLineEnabled && lowSpeedLane > -1 && !IsChangingLane
-                    && null == tangentCars[lowSpeedLane > currentLane ? 0 : 1]
-                    && (vehicleCollidersPhysics[lowSpeedLane > currentLane ? 0 : 1] == null) && (controller.CurrentSpeed >= TrafficCar.minVelocityToChangeLane)
+                    && null == tangentCars[lowSpeedLane > currentLane ? 1 : 0]
+                    && (vehicleCollidersPhysics[lowSpeedLane > currentLane ? 1 : 0] == null) && (controller.CurrentSpeed >= TrafficCar.minVelocityToChangeLane)
                     && timeToJamming < TrafficCar.changeLaneDuration;
 
                 if (mustMoveToAnotherLane) {

@@ -68,16 +68,16 @@ public class TrafficManager : MonoBehaviour
         var trackBranch = new TrackBranch(); 
         trackBranch.startLength = trackPos;
         // trafficBranches is sorted in InitTrafficBranches, so TrackBranch is assumed to compare
-        // by startLength. A miss returns the complement of the insertion index, and index-1 is
-        // then the last branch starting before the position.
+        // by startLength. An exact hit is the branch starting there; a miss returns the complement
+        // of the insertion index, and index-1 is then the last branch starting before the position.
         var foundBranchIndex = trafficBranches.BinarySearch(trackBranch);
 
         if (foundBranchIndex < 0)
         {
-            foundBranchIndex = ~foundBranchIndex;
+            foundBranchIndex = ~foundBranchIndex - 1;
         }
 
-        foundBranchIndex = Mathf.Clamp(foundBranchIndex - 1, 0, trafficBranches.Count - 1);
+        foundBranchIndex = Mathf.Clamp(foundBranchIndex, 0, trafficBranches.Count - 1);
         var branch = trafficBranches[foundBranchIndex];
 
         if (trackPos >= branch.startLength && branch.Length > (trackPos - branch.startLength))

@@ -52,7 +52,7 @@ void Update() {
  		}
 		
 		// It rises at 0.7 per second while boosting and falls at 2.5 per second afterwards.
-		depthOfFieldStrength = Mathf.MoveTowards(depthOfFieldStrength, desStrength, Time.fixedDeltaTime*velStrenght);
+		depthOfFieldStrength = Mathf.MoveTowards(depthOfFieldStrength, desStrength, Time.deltaTime*velStrenght);
 		
 		depthOfField.strength = depthOfFieldStrength;	
 		

@@ -315,6 +315,7 @@ public class VehicleController : MonoBehaviour
     private void OnRestart()
     {
         isEliminated = false;
+        won = false;
         ResetToStart();
         transform.parent.BroadcastMessage("Resurrect", SendMessageOptions.DontRequireReceiver);
         vehicleTrackData.SendMessage("OnPostInit");

@@ -1,4 +1,4 @@
-// The slips and loose ends of issues 8 and 9, by part, played through the host's level set-up: each test checks
+// The slips and loose ends mended in the scripts, by part, played through the host's set-ups: each test checks
 // the rule a mend restores, or the job a join hands on, where the game shows it.
 using UnityEngine;
 using Xunit;
@@ -50,22 +50,42 @@ public class SlipTests
 	}
 
 	[Fact]
-	public void RestartBringsBackTheEliminatedRivalTheCarsHealthAndTheStartTraffic()
+	public void RestartBringsBackTheRivalsTheCarsHealthTheStartTrafficAndAClearRoad()
 	{
 		using (RaceRun race = new RaceRun())
 		{
 			race.UntilGo();
+			// braking hard at 180 km/h leaves skid marks
+			RaceRun.Put(RaceRun.Player, 500f, 0f, 50f);
+			race.Do("hold DownArrow", "wait 1", "release DownArrow");
+			Assert.NotEqual(0, SkidMarkVertices());
 			GameObject rival = RaceRun.Rival(1);
 			rival.SendMessage("OnElimination");
 			Health health = RaceRun.Player.GetComponent<Health>();
 			health.ApplyDamage(50f);
+			// a rival over the line ends the race for the player
+			race.CrossTheLine(RaceRun.Rival(2));
 			// the start area has no traffic lanes: the start cars are placed past it
 			TrafficManager.Instance.trackPosRangeMax = 200f;
 			race.Do("click btPause", "click btRestart", "click btYes", "wait 0.5");
 			Assert.False(rival.GetComponent<VehicleController>().IsEliminated);
 			Assert.Equal(100f, health.Energy);
 			Assert.NotEmpty(Object.FindObjectsOfType(typeof(TrafficCar)));
+			Assert.Equal(0, SkidMarkVertices());
+			race.UntilGo();
+			race.CrossTheLine(RaceRun.Rival(2));
+			Assert.Equal(TR3_GameManager.GameOverTypes.Eliminated, RaceRun.Manager.GameOverType);
 		}
+	}
+
+	// The most points any wheel's skid or nitro trail draws.
+	static int SkidMarkVertices()
+	{
+		int most = 0;
+		foreach (MeshFilter trail in Object.FindObjectsOfType(typeof(MeshFilter)))
+			if (trail.name.EndsWith("_pl") || trail.name.EndsWith("_pl_special"))
+				most = Mathf.Max(most, trail.sharedMesh.vertices.Length);
+		return most;
 	}
 
 	[Fact]
@@ -110,12 +130,11 @@ public class SlipTests
 			player.GetComponent<AutoDriftController>().msgListener = player.transform.parent.gameObject;
 			FollowVehicle camera = GameCamera.Instance.GetComponent<FollowVehicle>();
 			float straight = camera.latOffsetMult;
-			race.Drive(player, 500f, 0f, 1.2f);
-			player.rigidbody.velocity += player.transform.right * 8f;
-			race.Do("wait 0.1");
+			// a long hard right turn at 216 km/h keeps the car sliding sideways
+			RaceRun.Put(player, 600f, 0f, 60f);
+			race.Do("hold UpArrow", "hold RightArrow", "wait 3");
 			Assert.NotEqual(straight, camera.latOffsetMult);
-			player.rigidbody.velocity -= player.transform.right * (Vector3.Dot(player.rigidbody.velocity, player.transform.right) + 1f);
-			race.Do("wait 0.1");
+			race.Do("release RightArrow", "wait 0.5");
 			Assert.Equal(straight, camera.latOffsetMult);
 		}
 	}
@@ -133,15 +152,54 @@ public class SlipTests
 		}
 	}
 
+	[Fact]
+	public void TheGarageCameraKeepsToItsAnglesWhenADragSpinsItOn()
+	{
+		using (GameRun game = new GameRun())
+		{
+			game.Do("click btPlaySP", "wait 3");
+			CameraOrbit orbit = GameCamera.Instance.GetComponent<GarageCam>().camOrbit;
+			// dragging down lowers the camera to its lowest angle, level with the car, and lets go still moving
+			Input.SetMousePosition(new Vector3(400f, 300f, 0f));
+			game.Do("hold Mouse0");
+			Input.SetMousePosition(new Vector3(400f, 330f, 0f));
+			game.Do("wait 0.02");
+			Input.SetMousePosition(new Vector3(400f, 345f, 0f));
+			game.Do("release Mouse0");
+			for (int i = 0; i < 50; i++)
+			{
+				EngineHost.Frame();
+				Assert.True(orbit.sourceOffset.y > -0.01f);
+			}
+			Assert.Equal(0f, orbit.Alpha);
+		}
+	}
+
+	[Fact]
+	public void AnAnimationEventSwitchesBackOnTheColliderAnotherSwitchedOff()
+	{
+		using (GameRun game = new GameRun())
+		{
+			GameObject door = new GameObject("door");
+			BoxCollider box = door.AddComponent<BoxCollider>();
+			door.AddComponent<AnimEvents>().colliders = new Collider[] { box };
+			door.SendMessage("DisableCollider", "door");
+			Assert.False(box.enabled);
+			door.SendMessage("EnableCollider", "door");
+			Assert.True(box.enabled);
+		}
+	}
+
 	// --- Rivals and traffic ---
 
 	[Fact]
-	public void ARivalWithACarOnOneSideOnlySteersToTheFreeSide()
+	public void ARivalWithACarOnOneSideOnlySteersToTheFreeSideAndRoundACarWithoutPhysics()
 	{
 		using (RaceRun race = new RaceRun())
 		{
 			race.UntilGo();
 			GameObject rival = RaceRun.Rival(1);
+			// the road runs along +z here: a car on the right (+x) sends the rival left, one on the left sends it right
 			race.Drive(rival, 1000f, 0.25f, 0f);
 			race.Drive(RaceRun.Rival(2), 1000f, 0.55f, 0f);
 			EngineHost.Errors.Clear();
@@ -149,11 +207,27 @@ public class SlipTests
 			Vector3 target = rival.GetComponent<VehicleAIBase>().targetPosition;
 			Assert.Empty(EngineHost.Errors);
 			Assert.True(target.z > rival.transform.position.z && target.x < rival.transform.position.x - 1f);
+			race.Drive(rival, 1000f, -0.25f, 0f);
+			race.Drive(RaceRun.Rival(2), 1000f, -0.55f, 0f);
+			EngineHost.Frame();
+			target = rival.GetComponent<VehicleAIBase>().targetPosition;
+			Assert.Empty(EngineHost.Errors);
+			Assert.True(target.z > rival.transform.position.z && target.x > rival.transform.position.x + 1f);
+			// a car ahead in its lane with no physics of its own counts as standing: the rival steers round it
+			race.Drive(RaceRun.Rival(2), 1300f, 0.75f, 0f);
+			GameObject wreck = new GameObject("Wreck");
+			wreck.AddComponent<VehicleTrackData>();
+			wreck.transform.position = Road(1020f, -0.25f);
+			VehiclesManager.Instance.AddVehicle(wreck);
+			EngineHost.Frame();
+			target = rival.GetComponent<VehicleAIBase>().targetPosition;
+			Assert.Empty(EngineHost.Errors);
+			Assert.True(Mathf.Abs(target.x - rival.transform.position.x) > 1f);
 		}
 	}
 
 	[Fact]
-	public void FasterTrafficOvertakesAndSlowerTrafficYieldsOnlyToACarAboutToReachIt()
+	public void FasterTrafficOvertakesIntoAFreeLaneAndSlowerTrafficYieldsOnlyToACarAboutToReachIt()
 	{
 		using (RaceRun race = new RaceRun())
 		{
@@ -161,7 +235,12 @@ public class SlipTests
 			TrafficCar ahead = Traffic(0, 760f, 2, 100f), behind = Traffic(1, 705f, 2, 150f);
 			// oncoming (toward the start): the car it reaches is at a lower track position, in the sensor's REAR
 			TrafficCar fastOncoming = Traffic(0, 2580f, 0, 150f), slowOncoming = Traffic(1, 2500f, 0, 100f);
+			// a car alongside on the passing lane (1, on the track's right of lane 0) keeps it from overtaking
+			TrafficCar fastBlocked = Traffic(0, 2280f, 0, 150f);
+			Traffic(1, 2287f, 1, 150f);
+			Traffic(1, 2240f, 0, 100f);
 			race.Do("wait 2");
+			Assert.True(fastBlocked.trackData.Trasversal < -0.74f);
 			Assert.True(ahead.trackData.Trasversal < 0.3f);
 			race.Do("wait 4");
 			Assert.True(fast.trackData.Trasversal < 0.5f && slow.trackData.Trasversal > 0.7f);

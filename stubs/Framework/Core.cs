@@ -122,6 +122,7 @@ namespace DALTETEC.VFX
 				vertices[i * 2] = p.point - side;
 				vertices[i * 2 + 1] = p.point + side;
 			}
+			mesh.vertices = (Vector3[])vertices.Clone();
 		}
 	}
 }

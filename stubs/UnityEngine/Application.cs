@@ -49,6 +49,7 @@ namespace UnityEngine
 			else error = "Couldn't open file " + path;
 		}
 		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url, null); }
+		public void Dispose() { data = null; }
 	}
 
 	// Serves the objects the host put into EngineHost.Assets.

@@ -98,6 +98,7 @@ namespace UnityEngine
 	public class Mesh : Object
 	{
 		public Bounds bounds { get; set; }   // local bounds, set by the host for placeholder art
+		public Vector3[] vertices { get; set; } = new Vector3[0];
 	}
 
 	public class MeshFilter : Component
