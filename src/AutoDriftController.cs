@@ -271,6 +271,12 @@ public class AutoDriftController : MonoBehaviour
     {
         initialized = true;
 
+        // A restart comes here first: a running drift gives the tyres back before they are saved.
+        if (autoDriftOn)
+        {
+            EndAutoDrift();
+        }
+
         // Save parameters
         tyreSetups = new TyreSetup[4];
         tyreSetups[0] = new TyreSetup(vehiclePhysics.Tyres[0]);
@@ -291,6 +297,7 @@ public class AutoDriftController : MonoBehaviour
 
     void OnRestart()
     {
+        slideAccumulator = 0f;
         EndAutoDrift();
     }
 }

@@ -205,7 +205,8 @@ public class FollowVehicle : MonoBehaviour {
 
 			// Beyond MaxAngle (0.45π, 81°) the heading disagrees strongly with the track
 			// direction, for example when spinning or driving backwards. Only the excess past
-			// MaxAngle is rotated back, so the camera partly follows the track.
+			// MaxAngle is rotated back toward the track (the sines turn against the angle), so
+			// the camera partly follows the track.
 			if ((angleYaw > MaxAngle) || (angleYaw < -MaxAngle)) {
 				// factor rises from 0 at MaxAngle to 1 at π. It later pulls the pivot up to 1.25
 				// units closer.
@@ -221,7 +222,7 @@ public class FollowVehicle : MonoBehaviour {
 				}
 				angleYaw = angleYaw < 0 ? angleYaw + MaxAngle : angleYaw - MaxAngle;
 				angleYaw *= 0.5F;
-				quatYaw.y = DALTETECMath.Sin(angleYaw);
+				quatYaw.y = -DALTETECMath.Sin(angleYaw);
 				quatYaw.w = DALTETECMath.Cos(angleYaw);
 				quatYaw.Normalize();
 			}
@@ -239,7 +240,7 @@ public class FollowVehicle : MonoBehaviour {
 				}
 				angleRoll = angleRoll < 0 ? angleRoll + MaxAngle : angleRoll - MaxAngle;
 				angleRoll *= 0.5F;
-				quatRoll.y = DALTETECMath.Sin(angleRoll);
+				quatRoll.y = -DALTETECMath.Sin(angleRoll);
 				quatRoll.w = DALTETECMath.Cos(angleRoll);
 				quatRoll.Normalize();
 			}

@@ -172,10 +172,12 @@ public class Garage : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Leaving the garage page keeps the choice and the unlock animations already shown.
+	/// Leaving the garage page keeps the choice and the unlock animations already shown; a car still
+	/// on its way to the spot stays out, as the garage scene goes.
 	/// </summary>
 	void OnGarageEnd()
 	{
+		StopAllCoroutines();
 		SaveGarage();
 	}
 }

@@ -34,8 +34,9 @@ public partial class TR3_Interface : FiniteStateMachine {
                     Application.ExternalEval("window.open('http://www.moregames.example','_blank')");
                 break;
             case "btContinue":
+                // After the last reward the garage, too, leads on to the final reward page.
                 if(State==Garage)
-                    State = ChooseRace;
+                    State = lastReward ? FinalRewardPage : ChooseRace;
                 break;
             case "btContinueToRace":
                 // Continuing to a race requires a level already chosen in wandering mode; a
@@ -613,6 +614,8 @@ public partial class TR3_Interface : FiniteStateMachine {
         Debug.Log("STARTPAGE enter " + playerData.GetCurrentLevel());
         
         inWonderingMode = false;
+        // A career left on its last reward page ends there: no later race leads to the final page.
+        lastReward = false;
 
         offgameSoundsManager.SendMessage("PlayMusic");
 

@@ -172,7 +172,7 @@ public partial class TR3_Interface : FiniteStateMachine {
 
 		// Space advances only while Continue takes clicks: a car without enough stars ghosts it.
 		if (Input.GetKeyDown(KeyCode.Space) && btContinue.mouseEnabled) {
-			State = ChooseRace;
+			State = lastReward ? FinalRewardPage : ChooseRace;
 		}
 	}
 	

@@ -74,6 +74,13 @@ public class MenuTests
 			Assert.Equal(1, PlayerPrefs.GetInt("currentVehicle", 0));
 			Assert.Empty(EngineHost.Errors);
 		}
+		using (GameRun game = new GameRun(Prefs("stars=5")))
+		{
+			// leaving while the next car is on its way keeps the one shown
+			game.Do("click btPlaySP", "wait 1", "click btChooseRight", "key Space", "wait 1.5");
+			Assert.Equal(0, PlayerPrefs.GetInt("currentVehicle", 1));
+			Assert.Empty(EngineHost.Errors);
+		}
 	}
 
 	[Fact]

@@ -136,6 +136,31 @@ public class RaceTests
 	}
 
 	[Fact]
+	public void AfterTheLastRaceTheGarageLeadsToTheFinalPageAndAQuickRaceDoesNot()
+	{
+		using (RaceRun race = new RaceRun(9, true, "wonderingModeLevel=9"))
+		{
+			race.UntilGo();
+			race.CrossTheLine(RaceRun.Player);
+			race.Do("wait 12", "click btRewardGarage", "wait 2", "click btContinue");
+			Assert.Contains("mcPopupOffgame finalreward", race.Screen());
+			Assert.Empty(EngineHost.Errors);
+		}
+		using (RaceRun race = new RaceRun(9, true, "wonderingModeLevel=9"))
+		{
+			race.UntilGo();
+			race.CrossTheLine(RaceRun.Player);
+			race.Do("wait 12", "click btMenu", "wait 1", "click btChoose", "click mcLevel1", "wait 1", "click btContinueToRace");
+			race.Until(() => Application.loadedLevelName == "level_1" && RaceRun.Manager.GameState == TR3_GameManager.GameStates.Show, 10f);
+			race.UntilGo();
+			race.CrossTheLine(RaceRun.Player);
+			race.Do("wait 12", "click btRewardContinue");
+			Assert.DoesNotContain("finalreward", race.Screen());
+			Assert.Equal(10, PlayerPrefs.GetInt("cl", 0));
+		}
+	}
+
+	[Fact]
 	public void PausePopupResumesRestartsAndQuits()
 	{
 		using (RaceRun race = new RaceRun())
@@ -160,6 +185,9 @@ public class RaceTests
 			Assert.Contains("tfPopup \"Are you sure?\"", race.Screen());
 			race.Do("click btNo");
 			Assert.Contains("tfPopup \"PAUSED\"", race.Screen());
+			time = RaceRun.Manager.GameplayTime;
+			race.Do("wait 0.5");
+			Assert.Equal(time, RaceRun.Manager.GameplayTime);
 			race.Do("click btRestart", "click btYes", "release UpArrow", "wait 0.5");
 			Assert.Equal(TR3_GameManager.GameStates.Show, RaceRun.Manager.GameState);
 			Assert.True(RaceRun.TrackPos < Scenes.StartTrackPos);

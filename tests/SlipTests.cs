@@ -136,6 +136,15 @@ public class SlipTests
 			Assert.NotEqual(straight, camera.latOffsetMult);
 			race.Do("release RightArrow", "wait 0.5");
 			Assert.Equal(straight, camera.latOffsetMult);
+			// a restart in a drift gives the car its own tyres back and starts it straight
+			float grip = RaceRun.Physics.Tyres[2].lateralParams[2];
+			RaceRun.Put(player, 600f, 0f, 60f);
+			race.Do("hold LeftArrow", "wait 3");
+			Assert.NotEqual(grip, RaceRun.Physics.Tyres[2].lateralParams[2]);
+			race.Do("click btPause", "click btRestart", "click btYes", "release LeftArrow", "release UpArrow");
+			race.UntilGo();
+			Assert.Equal(grip, RaceRun.Physics.Tyres[2].lateralParams[2]);
+			Assert.Equal(straight, camera.latOffsetMult);
 		}
 	}
 
@@ -149,6 +158,14 @@ public class SlipTests
 			Transform camera = GameCamera.Instance.transform, car = RaceRun.Player.transform;
 			Assert.InRange(Vector3.Dot(car.position - camera.position, car.forward), 3f, 15f);
 			Assert.True(Vector3.Dot(camera.forward, car.forward) > 0.9f);
+			// a car turned 120 degrees off the road: the camera turns back toward the road, to 81 degrees at most
+			RaceRun.Put(car.gameObject, 500f, 0f, 0f);
+			Vector3 road = car.forward;
+			car.rotation = car.rotation * Quaternion.Euler(0f, 120f, 0f);
+			race.Do("release UpArrow", "wait 3");
+			Vector3 view = camera.forward;
+			view.y = 0f;
+			Assert.True(Vector3.Angle(view, road) < 82f);
 		}
 	}
 

@@ -13,15 +13,16 @@ public class TimeSource
 
 	float totalTime = StartTime, deltaTime;
 	float multiplier = 1f;
-	bool paused;
+	int pauses;		// pauses nest: the clock runs again once every Pause has had its Resume
+	bool paused { get { return pauses > 0; } }
 
 	public float TotalTime { get { return totalTime; } }
 	public float DeltaTime { get { return deltaTime; } }
 	public bool IsPaused { get { return paused; } }
 	public float TimeMultiplier { get { return multiplier; } set { multiplier = value < 0f ? 0f : value; Apply(); } }
 
-	public void Pause() { bool was = paused; paused = true; deltaTime = 0f; Apply(); if (!was) Tell("OnPause"); }
-	public void Resume() { bool was = paused; paused = false; Apply(); if (was) Tell("OnResume"); }
+	public void Pause() { pauses++; deltaTime = 0f; Apply(); if (pauses == 1) Tell("OnPause"); }
+	public void Resume() { if (!paused) return; pauses--; Apply(); if (!paused) Tell("OnResume"); }
 
 	// The level hears the clock stop and start again (the interface swaps its pause and play buttons).
 	static void Tell(string message)
