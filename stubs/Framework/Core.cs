@@ -40,7 +40,7 @@ namespace DALTETEC.Utils { }
 namespace DALTETEC.VFX
 {
 	// A strip of points (e.g. a skid mark) of at most maxPoints; the oldest points go first.
-	// Flush() turns the points into the strip's vertices (two per point, width apart).
+	// Flush() turns the points into the mesh's vertices (two per point, width apart).
 	public class Polyline
 	{
 		public struct Point
@@ -57,7 +57,6 @@ namespace DALTETEC.VFX
 		int maxPoints;
 		float length, lastTime = float.MinValue;
 		Mesh mesh;
-		Vector3[] vertices = new Vector3[0];
 
 		public Polyline(string name, int maxPoints, Point initialPoint)
 		{
@@ -70,7 +69,6 @@ namespace DALTETEC.VFX
 		public Mesh Mesh { get { return mesh; } }
 		public float Length { get { return length; } }
 		public int Count { get { return points.Count; } }
-		public Vector3[] Vertices { get { return vertices; } }
 
 		public Point Back
 		{
@@ -112,7 +110,7 @@ namespace DALTETEC.VFX
 
 		public void Flush()
 		{
-			if (vertices.Length != points.Count * 2) vertices = new Vector3[points.Count * 2];
+			Vector3[] vertices = new Vector3[points.Count * 2];
 			for (int i = 0; i < points.Count; i++)
 			{
 				Point p = points[i];
@@ -122,7 +120,7 @@ namespace DALTETEC.VFX
 				vertices[i * 2] = p.point - side;
 				vertices[i * 2 + 1] = p.point + side;
 			}
-			mesh.vertices = (Vector3[])vertices.Clone();
+			mesh.vertices = vertices;
 		}
 	}
 }
