@@ -218,7 +218,7 @@ public class MenuTests
 			Ui.SendMessage("GoToOffgame");
 			game.Do("wait 1");
 			Assert.Equal("empty_scene", Application.loadedLevelName);
-			// Issue 9 item 5: the reward page's bonus label gets its text.
+			// The reward page's bonus label gets its text.
 			Assert.Contains("tfBonusScoreLabel \"Bonus score\"", game.Screen());
 			game.Do("wait 5");
 			Assert.Contains("tfPopup \"Quick race mode unlocked!\"", game.Screen());

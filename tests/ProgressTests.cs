@@ -29,7 +29,7 @@ public class ProgressTests
 		}
 	}
 
-	// Issue 9 item 6: a car without enough stars ghosts Continue, and Space doesn't go on past it either.
+	// A car without enough stars ghosts Continue, and Space doesn't go on past it either.
 	[Fact]
 	public void LockedCarKeepsTheGarageShut()
 	{
@@ -64,7 +64,7 @@ public class ProgressTests
 		}
 	}
 
-	// Issue 8 item 4: the first-visit language events (and the counter that orders them) run on the first visit only.
+	// The first-visit language events (and the counter that orders them) run on the first visit only.
 	[Fact]
 	public void LanguageEventsCountOnTheFirstVisitOnly()
 	{
