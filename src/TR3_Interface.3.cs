@@ -16,11 +16,11 @@ public partial class TR3_Interface : FiniteStateMachine
 		
 		// Flips between the two help pages. The check below reads the label after the jump, so it
 		// fills in the page that is now showing.
-		mcPopupOffgame.gotoAndStop((((MovieClipPlayer)mcPopupOffgame).currentLabel.Equals("help")) ? "help2" : "help");
+		mcPopupOffgame.gotoAndStop(mcPopupOffgame.currentLabel.Equals("help") ? "help2" : "help");
 
 		// Help was opened
 		
-		if (((MovieClipPlayer)mcPopupOffgame).currentLabel.Equals("help"))
+		if (mcPopupOffgame.currentLabel.Equals("help"))
 		{
 			// These text fields live only on the frame just shown, so their translations are
 			// applied each time this page is entered.
@@ -359,7 +359,7 @@ public partial class TR3_Interface : FiniteStateMachine
 			if (currentLevelAchievs[i].type == TR3_Achievements.AchievementType.TIME_LIMIT)
 			{
 				// MillisecondsToTime gives a string whose first character is dropped here.
-				String text = StringUtils.MillisecondsToTime((float)currentLevelAchievs[i].value, false).ToString();
+				String text = StringUtils.MillisecondsToTime(currentLevelAchievs[i].value, false);
 				text = text.Substring(1); // delete the M of minutes
 			
 				mcAchievIcons[i].getChildByName<TextField>("tfHelp1").text = text;
@@ -503,7 +503,7 @@ public partial class TR3_Interface : FiniteStateMachine
 			
 			if (currentLevelAchievs[i].type == TR3_Achievements.AchievementType.TIME_LIMIT)
 			{
-				String text = StringUtils.MillisecondsToTime((float)currentLevelAchievs[i].value, false).ToString();
+				String text = StringUtils.MillisecondsToTime(currentLevelAchievs[i].value, false);
 				text = text.Substring(1); // delete the M of minutes
 				mcAchievIcons[i].getChildByName<TextField>("tfHelp1").text = text;
 			}
