@@ -122,9 +122,9 @@ public partial class TR3_Interface : FiniteStateMachine
 	/// level with types 2 and 5 fills only mcStar1 and mcStar2. Frame 2 means earned, frame 1 means
 	/// not earned.
 	/// </summary>
-	private void HowManyStarsPerLevel(MovieClip level, int l)
+	private void HowManyStarsPerLevel(MovieClip level, int levelIndex)
 	{
-		var level_restraints = achievementsManager.GetLevelAchievements(l);
+		var level_restraints = achievementsManager.GetLevelAchievements(levelIndex);
 		int starsNum = 0;
 		
 		// Types 1 to 6 are scanned in ascending order. That order fixes which star slot each type
@@ -137,7 +137,7 @@ public partial class TR3_Interface : FiniteStateMachine
 				starsNum++;
 				
 				// Determine if this achievement was done in this level
-				bool isDone = achievementsManager.IsAchievementDone(l, (TR3_Achievements.AchievementType)i);
+				bool isDone = achievementsManager.IsAchievementDone(levelIndex, (TR3_Achievements.AchievementType)i);
 				
 				// If the achievement is done in this level, show a star for it
 				level.getChildByName<MovieClip>("mcStar"+starsNum.ToString()).gotoAndStop(isDone ? 2 : 1);
@@ -493,7 +493,7 @@ public partial class TR3_Interface : FiniteStateMachine
 		}
 	}
 
-	private void AchievementSettings(int l)
+	private void AchievementSettings(int levelIndex)
 	{
 		for (int i = 0; i < 3; i++)
 		{
