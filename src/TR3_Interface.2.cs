@@ -9,7 +9,7 @@ using pumpkin.utils;
 public partial class TR3_Interface : FiniteStateMachine {
 
     public void OnOffgameBtnsClick(CEvent evt) {
-        MovieClip btn = evt.currentTarget as MovieClip;;
+        MovieClip btn = evt.currentTarget as MovieClip;
         btn.gotoAndStop("dn");
         offgameSoundsManager.SendMessage("PlayClick");
 
@@ -104,8 +104,6 @@ public partial class TR3_Interface : FiniteStateMachine {
         mcLangFlags.addEventListener(MouseEvent.MOUSE_ENTER, OnLangEnter);
         mcLangFlags.addEventListener(MouseEvent.MOUSE_LEAVE, OnLangLeave);
 
-        string langCurr = Localizations.Instance.currentLanguage;
-        string langMc = Localizations.Instance.mcLanguage;
         // True when the language checked from mcLanguage is anything other than English; it
         // decides whether the mono selector is shown at all.
         bool langNotEN = !Localizations.Instance.CheckValidLanguage(Localizations.Instance.mcLanguage).Equals("en");
@@ -361,10 +359,7 @@ public partial class TR3_Interface : FiniteStateMachine {
 	#region SceneManagement
     IEnumerator LoadLevel(string name) {
 
-        float startLevelTime = Time.realtimeSinceStartup;
-
 		//Check if the level streaming is done
-		bool ccc = false;
         // Two-phase progress display: streaming fills 0 to 10 percent and the async load fills 10
         // to 100, so streamPerc 0.5 shows 5% and the label and bar frame stay continuous across
         // the two loops.
