@@ -285,8 +285,8 @@ public partial class TR3_Interface : FiniteStateMachine {
 	/// read.
 	/// </summary>
 	IEnumerator LaunchLangEvent(string langEvt) {
-		byte[] getUrl = new byte[1];
-		WWW wwwLangEvent = new WWW(langEvt, getUrl);
+		byte[] postBody = new byte[1];
+		WWW wwwLangEvent = new WWW(langEvt, postBody);
 		// DEBUG
 		Debug.Log("LAUNCH EVENT: " + langEvt);
 		yield return wwwLangEvent;
