@@ -132,12 +132,12 @@ public partial class TR3_Interface : FiniteStateMachine
         /// </summary>
         public void Load()
         {
-            speedTrapTutorialEnabled = PlayerPrefs.GetInt("speedTrapTutorialEnabled", 1) == 1 ? true : false;
+            speedTrapTutorialEnabled = PlayerPrefs.GetInt("speedTrapTutorialEnabled", 1) == 1;
             currentLevel = PlayerPrefs.GetInt("cl", currentLevel);
             totalScore = PlayerPrefs.GetInt("ts", totalScore);
             Debug.Log("LOAD TOTAL SCORE" + totalScore);
             bestScore = PlayerPrefs.GetInt("bs", bestScore);
-            tutorialHasBeenShown = PlayerPrefs.GetInt("tutorialShown", 0) == 1 ? true : false;
+            tutorialHasBeenShown = PlayerPrefs.GetInt("tutorialShown", 0) == 1;
             wonderingModeLevel = PlayerPrefs.GetInt("wonderingModeLevel", wonderingModeLevel);
         }
 
