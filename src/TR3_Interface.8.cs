@@ -435,7 +435,7 @@ public partial class TR3_Interface : FiniteStateMachine
         localizationUtils.AddTranslationText(mcPopupHighScore.getChildByName<TextField>("tfChooseRace"), "{select_race_tables}");
 
         // Expects exactly ten race entries named with suffixes 1 to 10 in the clip.
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < LevelsCount; i++)
         {
             TextField levelName = mcPopupHighScore.getChildByName<TextField>("tfChooseRace" + (i + 1));
             localizationUtils.AddTranslationText(levelName, "{level" + (i + 1) + "_name}");
