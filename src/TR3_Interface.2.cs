@@ -202,24 +202,24 @@ public partial class TR3_Interface : FiniteStateMachine {
     void MultilanguageExec() {
         // A click anywhere closes the open flag menu, unless the pointer is over a menu flag or
         // over the current-flag button; those clicks go to their own handlers.
-        if (Input.GetMouseButtonDown(0) && langSelType == LangSelectorType.menu && !NotLangSelected() && !mcLangFlags.getChildByName<MovieClip>("mcFlagOver").visible) {
+        if (Input.GetMouseButtonDown(0) && langSelType == LangSelectorType.menu && !AnyLangFlagHovered() && !mcLangFlags.getChildByName<MovieClip>("mcFlagOver").visible) {
             mcFlagMenuAnim.gotoAndStop("end");
             mcFlagMenuAnim.visible = false;
         }
     }
 
     /// <summary>
-    /// Despite its name, this returns true when at least one menu flag shows its hover overlay,
-    /// that is, when the pointer is over a flag.
+    /// Returns true when at least one menu flag shows its hover overlay, that is, when the
+    /// pointer is over a flag.
     /// </summary>
-    bool NotLangSelected() {
-        bool localePresence = false;
+    bool AnyLangFlagHovered() {
+        bool flagHovered = false;
         for (int i = 0; i < mcLang.Length; i++) {
             if (mcLang[i].getChildByName<MovieClip>("mcFlagOver").visible) {
-                localePresence = true;
+                flagHovered = true;
             }
         }
-        return localePresence;
+        return flagHovered;
     }
 
     void OnLangClick(CEvent evt) {
