@@ -150,8 +150,7 @@ public partial class TR3_Interface : FiniteStateMachine {
 		MovieClip mcBg = mcChooseCar.getChildByName<MovieClip>("mcFeedbackLabel").getChildByName<MovieClip>("mcBg");
 		// Scales the label background to the measured glyph width. For example, a width of 337
 		// gives (337-137)/50 = 4. The result is clamped to 3–10.
-		float bgScaleCounter = (textWidth - 137) / 50;
-		mcBg.scaleX = Mathf.Clamp(bgScaleCounter,3,10);
+		mcBg.scaleX = Mathf.Clamp((textWidth - 137) / 50,3,10);
 		// A label taller than 20 has most likely wrapped, so the background is doubled in height.
 		if (tfFeedbackLabel.height > 20) {
 			mcBg.scaleY = 2;
@@ -235,9 +234,9 @@ public partial class TR3_Interface : FiniteStateMachine {
 		mcPopupCarUnlocked.visible = true;
 		localizationUtils.AddTranslationText(mcPopupCarUnlocked.getChildByName<TextField>("tfPopup"), "{new_car_unlocked}");
 		MovieClip btGoSee = mcPopupCarUnlocked.getChildByName<MovieClip>("btGoSee");
-		MovieClip btContinue = mcPopupCarUnlocked.getChildByName<MovieClip>("btCarUnlockedContinue");		
+		MovieClip btCarUnlockedContinue = mcPopupCarUnlocked.getChildByName<MovieClip>("btCarUnlockedContinue");		
 		localizationUtils.AddTranslationButton(btGoSee, "{go_and_see}", LocalizedButton.Alignment.center, false);
-		localizationUtils.AddTranslationButton(btContinue, "{sp_continue}", LocalizedButton.Alignment.center, true);
+		localizationUtils.AddTranslationButton(btCarUnlockedContinue, "{sp_continue}", LocalizedButton.Alignment.center, true);
 	}
 	
 	private void HideCarUnlockedPopup() {
@@ -250,9 +249,9 @@ public partial class TR3_Interface : FiniteStateMachine {
 		mcPopupCarUnlocked.visible = true;
 		localizationUtils.AddTranslationText(mcPopupCarUnlocked.getChildByName<TextField>("tfPopup"), "{quickrace_mode_unlocked}");
 		MovieClip btGoSee = mcPopupCarUnlocked.getChildByName<MovieClip>("btGoSee");
-		MovieClip btContinue = mcPopupCarUnlocked.getChildByName<MovieClip>("btCarUnlockedContinue");		
+		MovieClip btCarUnlockedContinue = mcPopupCarUnlocked.getChildByName<MovieClip>("btCarUnlockedContinue");		
 		localizationUtils.AddTranslationButton(btGoSee, "{go_and_see}", LocalizedButton.Alignment.center, false);
-		localizationUtils.AddTranslationButton(btContinue, "{sp_continue}", LocalizedButton.Alignment.center, true);
+		localizationUtils.AddTranslationButton(btCarUnlockedContinue, "{sp_continue}", LocalizedButton.Alignment.center, true);
 		btGoSee.visible = false;
 	}
 	
@@ -291,11 +290,11 @@ public partial class TR3_Interface : FiniteStateMachine {
 			mcRewardLevel.getChildByName<MovieClip>("mcStar" + (i + 1)).gotoAndStop((currentLevelAchievs[i].achAlreadyDone) ? "on" : "off");			
 			localizationUtils.AddTranslationText(mcAchievAndStars.getChildByName<TextField>("tfAchiev" + (i + 1)), "{help_" + mcAchievIcons[i].currentLabel + "}");
 			if (currentLevelAchievs[i].type == TR3_Achievements.AchievementType.TIME_LIMIT) {
-				string checkpointTime = StringUtils.MillisecondsToTime(currentLevelAchievs[i].value, false).ToString();
+				string timeLimit = StringUtils.MillisecondsToTime(currentLevelAchievs[i].value, false);
 				// Drops the first character of the formatted time so it fits in the icon's help
 				// field.
-				checkpointTime = checkpointTime.Substring(1);
-				mcAchievIcons[i].getChildByName<TextField>("tfHelp1").text = checkpointTime;
+				timeLimit = timeLimit.Substring(1);
+				mcAchievIcons[i].getChildByName<TextField>("tfHelp1").text = timeLimit;
 			}
 			else if (currentLevelAchievs[i].type == TR3_Achievements.AchievementType.BONUS){
 				mcAchievIcons[i].getChildByName<TextField>("tfHelp1").text = currentLevelAchievs[i].value.ToString();
@@ -387,7 +386,7 @@ public partial class TR3_Interface : FiniteStateMachine {
 		}
 		int totalScore = score + timeScore + speedScore + bonusVehicle;
 		tfCurrentScore.text = score.ToString();
-		tfTimeValue.text = StringUtils.MillisecondsToTime(timeValue, true).ToString();
+		tfTimeValue.text = StringUtils.MillisecondsToTime(timeValue, true);
 		tfAverageSpeedValue.text = speed.ToString() + "Km/h";
 		tfAverageSpeedScore.text = speedScore.ToString();
 		tfTotalScore.text = totalScore.ToString();
