@@ -112,7 +112,6 @@ public partial class TR3_Interface : FiniteStateMachine
 			// Space shortcut below stays inert until something else sets btTryAgain visible.
 			btTryAgain.visible = false;
 			btMenu.visible = false;
-			int lastLevel = inWonderingMode ? playerData.WonderingModeLevel () : playerData.GetCurrentLevel ();
 
 			if(inWonderingMode) {
 				// The highscore is uploaded once, on the first Exec tick, because firstTimeUpdate
@@ -266,7 +265,7 @@ public partial class TR3_Interface : FiniteStateMachine
 	{
 		// The intro animation plays only when this popup is the first one on the stack. Popups
 		// shown on top of another jump straight to the "stop" frame.
-		bool visible = (0 == popups.Count);
+		bool firstOnStack = (0 == popups.Count);
 		
 		if(firstTime)
 		{
@@ -309,7 +308,7 @@ public partial class TR3_Interface : FiniteStateMachine
 			mcPopupTutorial.visible = false;
 		}
 
-		if(visible)
+		if(firstOnStack)
 		{
 			mcPopupIngame.gotoAndPlay(1);
 			mcPopupIngame.addFrameScript("stop", delegate(CEvent n) {
@@ -501,10 +500,10 @@ public partial class TR3_Interface : FiniteStateMachine
 	/// <summary>
 	/// Listeners are added only when none exists for that event, so calling this again on the same
 	/// clip does not stack handlers. A clip that already has a MOUSE_DOWN handler keeps it, and
-	/// BtnUpCallback is ignored. MOUSE_UP reuses the enter handler to restore the hover look after
+	/// clickCallback is ignored. MOUSE_UP reuses the enter handler to restore the hover look after
 	/// a press.
 	/// </summary>
-	public void SetupButton(MovieClip mc, EventDispatcher.EventCallback BtnUpCallback)
+	public void SetupButton(MovieClip mc, EventDispatcher.EventCallback clickCallback)
 	{
 		mc.gotoAndStop("up");
 		
@@ -513,7 +512,7 @@ public partial class TR3_Interface : FiniteStateMachine
 		}
 
 		if(!mc.hasEventListener(MouseEvent.MOUSE_DOWN)){
-			mc.addEventListener(MouseEvent.MOUSE_DOWN, BtnUpCallback);
+			mc.addEventListener(MouseEvent.MOUSE_DOWN, clickCallback);
 		}
 
 		if(!mc.hasEventListener(MouseEvent.MOUSE_ENTER)){
