@@ -52,10 +52,10 @@ public partial class TR3_Interface : FiniteStateMachine
 		}
 		movieClip.x = (float)flyierOptions.x;
 		movieClip.y = (float)flyierOptions.y;
-		MovieClip childByName = movieClip.getChildByName<MovieClip>("mcText");
-		if (childByName != null)
+		MovieClip mcText = movieClip.getChildByName<MovieClip>("mcText");
+		if (mcText != null)
 		{
-			this.localizationUtils.AddTranslationText(childByName.getChildByName<TextField>("tfLabel"), flyierOptions.flyierText);
+			this.localizationUtils.AddTranslationText(mcText.getChildByName<TextField>("tfLabel"), flyierOptions.flyierText);
 		}
 		if (movieClip.getChildByName<MovieClip>("mcTextFX") != null)
 		{
@@ -63,11 +63,11 @@ public partial class TR3_Interface : FiniteStateMachine
 		}
 		if (flyierOptions.type == TR3_Interface.FlyiersOptions.FlyierType.StAtCheckPoint)
 		{
-			MovieClip childByName2 = movieClip.getChildByName<MovieClip>("mcScore");
-			if (childByName2 != null)
+			MovieClip mcScore = movieClip.getChildByName<MovieClip>("mcScore");
+			if (mcScore != null)
 			{
 				// The shown amount must match the 200 awarded in StopFirstAtCkpFlyier.
-				childByName2.getChildByName<TextField>("tfLabel").text = "+200";
+				mcScore.getChildByName<TextField>("tfLabel").text = "+200";
 			}
 		}
 		// Index 8 puts flyers at a fixed depth inside mcIngame; adding children below that depth
@@ -126,10 +126,10 @@ public partial class TR3_Interface : FiniteStateMachine
 		movieClip.getChildByName<MovieClip>("mcScoreText").getChildByName<TextField>("tfLabel").text = "+" + this.scoreToAdd.ToString();
 		movieClip.x = (float)flyierOptions.x;
 		movieClip.y = (float)flyierOptions.y;
-		MovieClip childByName = movieClip.getChildByName<MovieClip>("mcText");
-		if (childByName != null)
+		MovieClip mcText = movieClip.getChildByName<MovieClip>("mcText");
+		if (mcText != null)
 		{
-			this.localizationUtils.AddTranslationText(childByName.getChildByName<TextField>("tfLabel"), flyierOptions.flyierText);
+			this.localizationUtils.AddTranslationText(mcText.getChildByName<TextField>("tfLabel"), flyierOptions.flyierText);
 		}
 		if (movieClip.getChildByName<MovieClip>("mcTextFX") != null)
 		{
@@ -251,17 +251,17 @@ public partial class TR3_Interface : FiniteStateMachine
 	/// </summary>
 	private void RemoveAllPopupsExceptTutorial()
 	{
-		string text = null;
-		for (string text2 = this.RemovePopup(); text2 != null; text2 = this.RemovePopup())
+		string lastTutorial = null;
+		for (string popupName = this.RemovePopup(); popupName != null; popupName = this.RemovePopup())
 		{
-			if (this.IsAPopupTutorial(text2))
+			if (this.IsAPopupTutorial(popupName))
 			{
-				text = text2;
+				lastTutorial = popupName;
 			}
 		}
-		if (text != null)
+		if (lastTutorial != null)
 		{
-			this.ShowPopup(text);
+			this.ShowPopup(lastTutorial);
 		}
 	}
 
