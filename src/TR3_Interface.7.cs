@@ -294,10 +294,10 @@ public partial class TR3_Interface : FiniteStateMachine {
 		}
 		
 		//Tween achievement popup
-		float gameplayTime = TimeManager.Instance.MasterSource.TotalTime;
+		float masterTime = TimeManager.Instance.MasterSource.TotalTime;
 		// Popup timer is a start time, with -1 meaning no popup pending; it counts on the shared
 		// master clock, so it also runs while the popup is up.
-		if(achievPopupTimer > 0 && gameplayTime - achievPopupTimer > achievePopupInterval)
+		if(achievPopupTimer > 0 && masterTime - achievPopupTimer > achievePopupInterval)
 		{
 			achievPopupTimer = -1;
 			mcAchievIcoSvolazzAnim.gotoAndPlay("stop");
@@ -310,7 +310,6 @@ public partial class TR3_Interface : FiniteStateMachine {
        
         _kmh = SBSMath.Floor( playerPhysics.Speed * VehicleUtils.ToKmh );
 	
-		int currentGear = playerPhysics.GearBox.CurrentGear;
 		int kmhInt = (int)_kmh;
 		// The speed text is rewritten only when the whole km/h value changes.
 		if(kmhInt != _kmhInt) {
@@ -370,9 +369,8 @@ public partial class TR3_Interface : FiniteStateMachine {
 		}
 		
 	    for(int i=0; i<opponentsTrackData.Count; i++) {
-			float trackPosAbsolute = opponentsTrackData[i].TrackPosition;
-			float trackPos = (trackPosAbsolute - gameManager.StartTrackPos) / gameManager.TrackLenght;		
-			mcOpponentChecks[i].gotoAndStop((int)(trackPos*200));
+			float perc = (opponentsTrackData[i].TrackPosition - gameManager.StartTrackPos) / gameManager.TrackLenght;		
+			mcOpponentChecks[i].gotoAndStop((int)(perc*200));
 			mcOpponentChecks[i].x = mcProgressBar.x + (int)(7 * Mathf.Clamp(opponentsTrackData[i].Trasversal,-1,1));
 			// Eliminated opponents stay on the bar but faded.
 			mcOpponentChecks[i].alpha = opponentsVehicleController[i].IsEliminated ? 0.25f : 0.9f;
@@ -403,7 +401,7 @@ public partial class TR3_Interface : FiniteStateMachine {
 			!TimeManager.Instance.MasterSource.IsPaused && 
 			gameManager.GameplayTime > 6 && 
 			playerRaceData.Position >= eliminationRiskPos && 
-			(gameplayTime - lastEliminationRiskTime) > 2) /* Each secs */ {
+			(masterTime - lastEliminationRiskTime) > 2) /* Each secs */ {
 			showEliminationRisk = true;
 		}
 		
@@ -418,7 +416,7 @@ public partial class TR3_Interface : FiniteStateMachine {
 				mcEliminationRisk.visible = false;
 				// Hiding stamps the time, which starts the 2-second gap before the warning can
 				// show again.
-				lastEliminationRiskTime = gameplayTime;
+				lastEliminationRiskTime = masterTime;
 			}
 		}
 	}
@@ -503,7 +501,7 @@ public partial class TR3_Interface : FiniteStateMachine {
 			// Closing the tutorial with play opens the achievements popup.
 			if(mcPopupTutorial.visible) ShowAchievementsPopup();
 			
-			string result = RemovePopup();
+			RemovePopup();
 			break;
 		case "btPlay":
 			RemoveAllPopupsExceptTutorial();
