@@ -123,10 +123,10 @@ public partial class TR3_Interface : FiniteStateMachine {
 			{
 				// The first character of the formatted time is dropped before it goes into the
 				// help text.
-				string tfHelp1 = currentLevelAchievs[i].value.MillisecondsToTime().ToString();
-				tfHelp1 = tfHelp1.Substring(1);
-				mcAchievIcons[i].		getChildByName<TextField>("tfHelp1"	).text = tfHelp1;
-				mcPopupAchievIcons[i].getChildByName<TextField>("tfHelp1"	).text = tfHelp1;
+				string timeLimit = currentLevelAchievs[i].value.MillisecondsToTime();
+				timeLimit = timeLimit.Substring(1);
+				mcAchievIcons[i].		getChildByName<TextField>("tfHelp1"	).text = timeLimit;
+				mcPopupAchievIcons[i].getChildByName<TextField>("tfHelp1"	).text = timeLimit;
 			}
 			else if(currentLevelAchievs[i].type == TR3_Achievements.AchievementType.BONUS)
 			{
