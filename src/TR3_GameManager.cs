@@ -189,7 +189,7 @@ public class TR3_GameManager : MonoBehaviour
 		gameState = GameStates.WaitStart;
 		gameOverType = GameOverTypes.None;
 		SoundsManager.Instance.SendMessage("StopMusicSource");
-		gameCamera.State = 0;
+		gameCamera.State = (int)GameCamera.States.FollowVehicle;
 		startGameplayTime = -1f;
 		gameplayTime = 0f;
 		levelEndTimer = -1f;
@@ -382,7 +382,7 @@ public class TR3_GameManager : MonoBehaviour
 		gameCamera = GameCamera.Instance;
 		Debug.Log("OTR_GameManager NewSession "+gameCamera);
 		
-		gameCamera.State = 0;
+		gameCamera.State = (int)GameCamera.States.FollowVehicle;
 		
 		gameState = GameStates.Show;	
 	}	
