@@ -398,9 +398,9 @@ public class TR3_GameManager : MonoBehaviour
 	/// </summary>
 	public float GetPlayerTrackPerc()
 	{		
-		float distToEnd = playerTrackData.TrackPosition;
+		float playerTrackPos = playerTrackData.TrackPosition;
 		
-		return (distToEnd - startTrackPos) / trackLenght;
+		return (playerTrackPos - startTrackPos) / trackLenght;
 	}
 	
 	void Awake()
