@@ -125,9 +125,9 @@ public class TR3_Achievements : MonoBehaviour
 	/// </summary>
 	private int SortBonuses(GameObject a, GameObject b)
 	{
-		float trackPosition = a.GetComponent<VehicleTrackData>().TrackPosition;
-		float trackPosition2 = b.GetComponent<VehicleTrackData>().TrackPosition;
-		return trackPosition.CompareTo(trackPosition2);
+		float trackPositionA = a.GetComponent<VehicleTrackData>().TrackPosition;
+		float trackPositionB = b.GetComponent<VehicleTrackData>().TrackPosition;
+		return trackPositionA.CompareTo(trackPositionB);
 	}
 
 	/// <summary>
@@ -451,26 +451,24 @@ public class TR3_Achievements : MonoBehaviour
 		{
 			bonusCheck = true;
 			achievementBonusToDo = true;
-			GameObject[] array = GameObject.FindGameObjectsWithTag("bonuses");
+			GameObject[] bonusObjects = GameObject.FindGameObjectsWithTag("bonuses");
 			bonusesList = new List<CheckBonusData>();
-			List<GameObject> list = new List<GameObject>();
-			for (int i = 0; i < array.Length; i++)
+			List<GameObject> moneyBonuses = new List<GameObject>();
+			for (int i = 0; i < bonusObjects.Length; i++)
 			{
-				Bonus component = array[i].GetComponent<Bonus>();
+				Bonus pickup = bonusObjects[i].GetComponent<Bonus>();
 				// Only MONEY pickups count toward the challenge. OnPostInit is sent first so that
 				// TrackPosition is valid before sorting.
-				if (component.bonusType == Bonus.BonusType.MONEY)
+				if (pickup.bonusType == Bonus.BonusType.MONEY)
 				{
-					VehicleTrackData component2 = array[i].GetComponent<VehicleTrackData>();
-					component2.SendMessage("OnPostInit");
-					list.Add(array[i]);
+					bonusObjects[i].GetComponent<VehicleTrackData>().SendMessage("OnPostInit");
+					moneyBonuses.Add(bonusObjects[i]);
 				}
 			}
-			list.Sort(SortBonuses);
-			for (int j = 0; j < list.Count; j++)
+			moneyBonuses.Sort(SortBonuses);
+			for (int j = 0; j < moneyBonuses.Count; j++)
 			{
-				VehicleTrackData component3 = list[j].GetComponent<VehicleTrackData>();
-				bonusesList.Add(new CheckBonusData(list[j].GetComponent<Bonus>(), component3.TrackPosition));
+				bonusesList.Add(new CheckBonusData(moneyBonuses[j].GetComponent<Bonus>(), moneyBonuses[j].GetComponent<VehicleTrackData>().TrackPosition));
 			}
 			missedBonusCount = 0;
 			currentBonus = 0;
