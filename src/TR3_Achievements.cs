@@ -213,8 +213,7 @@ public class TR3_Achievements : MonoBehaviour
 		{
 			// Clearing the timestamp first stops these checks from running again on later frames.
 			levelEndTime = -1f;
-			int levelId = gameManager.LevelId;
-			Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[levelId];
+			Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[gameManager.LevelId];
 			AchievementInfo value;
 			// Only challenges not yet done are judged, so a star is never awarded twice for the
 			// same challenge.
@@ -444,8 +443,7 @@ public class TR3_Achievements : MonoBehaviour
 		achievementArriveFirstToDo = false;
 		achievementTurboFullToDo = false;
 		bonusCheck = false;
-		int levelId = gameManager.LevelId;
-		Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[levelId];
+		Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[gameManager.LevelId];
 		AchievementInfo value;
 		if (dictionary.TryGetValue(AchievementType.BONUS, out value) && !value.done)
 		{
@@ -515,8 +513,7 @@ public class TR3_Achievements : MonoBehaviour
 	private void OnBonusScore()
 	{
 		bonus++;
-		int levelId = gameManager.LevelId;
-		Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[levelId];
+		Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[gameManager.LevelId];
 		AchievementInfo value;
 		// Completes as soon as the count reaches the target. Miss tracking is then stopped because
 		// the challenge can no longer fail.
@@ -533,8 +530,7 @@ public class TR3_Achievements : MonoBehaviour
 	private void OnVelox(TR3_GameManager.VeloxData veloxData)
 	{
 		velox++;
-		int levelId = gameManager.LevelId;
-		Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[levelId];
+		Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[gameManager.LevelId];
 		AchievementInfo value;
 		if (dictionary.TryGetValue(AchievementType.SPEEDTRAP, out value) && !value.done && velox >= veloxLevelCount)
 		{
@@ -566,8 +562,7 @@ public class TR3_Achievements : MonoBehaviour
 	/// </summary>
 	public void GoToRewardCheatWithAchievDone()
 	{
-		int levelId = gameManager.LevelId;
-		Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[levelId];
+		Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[gameManager.LevelId];
 		AchievementInfo value;
 		if (dictionary.TryGetValue(AchievementType.BONUS, out value) && !value.done)
 		{
@@ -615,8 +610,7 @@ public class TR3_Achievements : MonoBehaviour
 	private void ResetAchievements()
 	{
 		stars = prevStars;
-		int levelId = gameManager.LevelId;
-		Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[levelId];
+		Dictionary<AchievementType, AchievementInfo> dictionary = achievementsList[gameManager.LevelId];
 		AchievementInfo value;
 		if (dictionary.TryGetValue(AchievementType.BONUS, out value))
 		{
