@@ -71,10 +71,10 @@ public class TR3_SoundsManager : MonoBehaviour
     {
         offgameSounds.StopMusic();
 		
-		AudioSource[] temp = FindObjectsOfType(typeof(AudioSource)) as AudioSource[];
+		AudioSource[] allSources = FindObjectsOfType(typeof(AudioSource)) as AudioSource[];
 
-        foreach (AudioSource ace in temp)
-            ace.Stop();
+        foreach (AudioSource source in allSources)
+            source.Stop();
     }
 
     void PlayGameSound(AudioClip gameClip)
@@ -163,9 +163,9 @@ public class TR3_SoundsManager : MonoBehaviour
                 case GeneralGameSounds.achiev_failed:
                     // The failed cue is dropped while any pooled source is still playing the
                     // success cue, so the two never overlap.
-                    foreach (AudioSource ace in gameSoundsSources)
+                    foreach (AudioSource pooledSource in gameSoundsSources)
                     {
-                        if (ace.isPlaying && ace.clip == achievOk)
+                        if (pooledSource.isPlaying && pooledSource.clip == achievOk)
                             return;
                     }
 
@@ -258,9 +258,9 @@ public class TR3_SoundsManager : MonoBehaviour
     /// <summary>
     /// Sets 1 or 0, replacing the 0.35 given in Awake.
     /// </summary>
-    public void IsRaining(bool flag)
+    public void IsRaining(bool raining)
     {
-        if (flag)
+        if (raining)
             ambientSource.volume = 1f;
         else
             ambientSource.volume = 0f;
