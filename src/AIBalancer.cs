@@ -41,8 +41,8 @@ public class AIBalancer : MonoBehaviour
         // level begins.
         vehicleRaceData.enabled = false;
 
-        highRoadVehicleAi = (HighRoadVehicleAi)GetComponent<HighRoadVehicleAi>();
-        vehiclePhysics = (VehiclePhysics)GetComponent<VehiclePhysics>();
+        highRoadVehicleAi = GetComponent<HighRoadVehicleAi>();
+        vehiclePhysics = GetComponent<VehiclePhysics>();
 
         started = false;
         eliminated = false;

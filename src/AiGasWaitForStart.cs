@@ -36,7 +36,7 @@ public class AiGasWaitForStart : MonoBehaviour
         float rpm = vehiclePhysics.Engine.RPM;
         float rpmThreshold = 8000.0f;
 
-        VehicleInputs vehicleInputs = (VehicleInputs)gameObject.GetComponent<VehicleInputs>();
+        VehicleInputs vehicleInputs = gameObject.GetComponent<VehicleInputs>();
         // Throttle is cleared every frame, so it is only held while the rpm stays below the
         // threshold and outside the pause.
         vehicleInputs.Throttle = 0f;

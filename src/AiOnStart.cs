@@ -35,7 +35,7 @@ public class AiOnStart : MonoBehaviour
         vehiclePhysics = gameObject.GetComponent<VehiclePhysics>();
         if (vehiclePhysics == null)
         {
-            vehiclePhysics = (VehiclePhysicsSimple)gameObject.GetComponent<VehiclePhysicsSimple>();
+            vehiclePhysics = gameObject.GetComponent<VehiclePhysicsSimple>();
         }
         aiBase = gameObject.GetComponent<VehicleAIBase>();
         trackData = gameObject.GetComponent<VehicleTrackData>();

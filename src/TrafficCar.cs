@@ -143,10 +143,10 @@ public class TrafficCar : MonoBehaviour
     //------------------------------------------------
     private void Awake()
     {
-        trackData = this.gameObject.GetComponent<VehicleTrackData>() as VehicleTrackData;
-        controller = gameObject.GetComponent<VehiclePhysicsSimple>() as VehiclePhysicsSimple;
-        aiBase = gameObject.GetComponent<VehicleAIBase>() as VehicleAIBase;
-        healthRef = gameObject.GetComponent<Health>() as Health;
+        trackData = this.gameObject.GetComponent<VehicleTrackData>();
+        controller = gameObject.GetComponent<VehiclePhysicsSimple>();
+        aiBase = gameObject.GetComponent<VehicleAIBase>();
+        healthRef = gameObject.GetComponent<Health>();
 
         var gfx = transform.FindChild("TrafficCar_gfx");
         foreach (Transform child in gfx)
@@ -402,8 +402,8 @@ public class TrafficCar : MonoBehaviour
         GameObject tangentRearGo = aiBase.sensor.GetNearestNeighbour(VehicleAISensor.Region.WING_RIGHT);
         GameObject tangentFrontGoGo = aiBase.sensor.GetNearestNeighbour(VehicleAISensor.Region.WING_LEFT);
 
-        var carInFront = null == frontTrackGo ? null : frontTrackGo.GetComponent<TrafficCar>() as TrafficCar;
-        var carInRear = null == rearTrackGo ? null : rearTrackGo.GetComponent<TrafficCar>() as TrafficCar;
+        var carInFront = null == frontTrackGo ? null : frontTrackGo.GetComponent<TrafficCar>();
+        var carInRear = null == rearTrackGo ? null : rearTrackGo.GetComponent<TrafficCar>();
         float delta = null == carInFront ? 0.0f : (carInFront.TrackPosition - TrackPosition) * direction;
         float deltaRear = null == carInRear ? 0.0f : (carInRear.TrackPosition - TrackPosition) * direction;
         // Index 0 is the left wing and index 1 the right wing. Lane numbers grow to the track's right,
@@ -415,23 +415,23 @@ public class TrafficCar : MonoBehaviour
 			// The same physics lookup is used for front and side neighbours. VehiclePhysicsSimple
 			// is used only when the object is not a TrafficCar, which keeps other traffic cars out
 			// of the physics slot and in the TrafficCar branches below.
-			vehicleCollidersPhysics [0] = tangentFrontGoGo.GetComponent<VehiclePhysics> () as VehiclePhysics;
+			vehicleCollidersPhysics [0] = tangentFrontGoGo.GetComponent<VehiclePhysics> ();
 			if ( (vehicleCollidersPhysics [0] == null) && (null == tangentCars [0])) {
-				vehicleCollidersPhysics [0] = tangentFrontGoGo.GetComponent<VehiclePhysicsSimple> () as VehiclePhysicsSimple;
+				vehicleCollidersPhysics [0] = tangentFrontGoGo.GetComponent<VehiclePhysicsSimple> ();
 			}
         }
         if( tangentRearGo != null) {
-			vehicleCollidersPhysics [1] = tangentRearGo.GetComponent<VehiclePhysics> () as VehiclePhysics;
+			vehicleCollidersPhysics [1] = tangentRearGo.GetComponent<VehiclePhysics> ();
 			if ( (vehicleCollidersPhysics [1] == null) && (null == tangentCars [1])) {
-				vehicleCollidersPhysics [1] = tangentRearGo.GetComponent<VehiclePhysicsSimple> () as VehiclePhysicsSimple;
+				vehicleCollidersPhysics [1] = tangentRearGo.GetComponent<VehiclePhysicsSimple> ();
 			}
 		}
 
         if (frontTrackGo != null) {
 
-			frontCarPhysics = frontTrackGo.GetComponent<VehiclePhysics> () as VehiclePhysics;
+			frontCarPhysics = frontTrackGo.GetComponent<VehiclePhysics> ();
             if ( (frontCarPhysics == null) && (null == carInFront) ) {
-				frontCarPhysics = frontTrackGo.GetComponent<VehiclePhysicsSimple>() as VehiclePhysicsSimple;
+				frontCarPhysics = frontTrackGo.GetComponent<VehiclePhysicsSimple>();
 			}
         }
 

@@ -283,7 +283,7 @@ public class TrafficManager : MonoBehaviour
 
     private void OnLevelStarted()
     {
-        gameManager = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<TR3_GameManager>() as TR3_GameManager;
+        gameManager = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<TR3_GameManager>();
         started = true;
         OnStart();
     }
