@@ -399,8 +399,8 @@ public class TrafficCar : MonoBehaviour
         // branch (direction < 0), "front" along its travel is the sensor's REAR.
         GameObject frontTrackGo = aiBase.sensor.GetNearestNeighbour(direction >= 0.0f ? VehicleAISensor.Region.FRONT : VehicleAISensor.Region.REAR);
         GameObject rearTrackGo = aiBase.sensor.GetNearestNeighbour(direction >= 0.0f ? VehicleAISensor.Region.REAR : VehicleAISensor.Region.FRONT);//if vehicle.direction<0 then rear becomes front
-        GameObject tangentRearGo = aiBase.sensor.GetNearestNeighbour(VehicleAISensor.Region.WING_RIGHT);
-        GameObject tangentFrontGoGo = aiBase.sensor.GetNearestNeighbour(VehicleAISensor.Region.WING_LEFT);
+        GameObject tangentRightGo = aiBase.sensor.GetNearestNeighbour(VehicleAISensor.Region.WING_RIGHT);
+        GameObject tangentLeftGo = aiBase.sensor.GetNearestNeighbour(VehicleAISensor.Region.WING_LEFT);
 
         var carInFront = null == frontTrackGo ? null : frontTrackGo.GetComponent<TrafficCar>();
         var carInRear = null == rearTrackGo ? null : rearTrackGo.GetComponent<TrafficCar>();
@@ -408,22 +408,22 @@ public class TrafficCar : MonoBehaviour
         float deltaRear = null == carInRear ? 0.0f : (carInRear.TrackPosition - TrackPosition) * direction;
         // Index 0 is the left wing and index 1 the right wing. Lane numbers grow to the track's right,
         // as the wings do whichever way the car drives, so a higher lane is checked on index 1.
-        TrafficCar[] tangentCars = { ((null == tangentFrontGoGo) ? null : tangentFrontGoGo.GetComponent<TrafficCar>()), ((null == tangentRearGo) ? null : tangentRearGo.GetComponent<TrafficCar>()) };
+        TrafficCar[] tangentCars = { ((null == tangentLeftGo) ? null : tangentLeftGo.GetComponent<TrafficCar>()), ((null == tangentRightGo) ? null : tangentRightGo.GetComponent<TrafficCar>()) };
         IVehiclePhysics[] vehicleCollidersPhysics = new IVehiclePhysics[ tangentCars.Length];
         IVehiclePhysics frontCarPhysics = null;
-        if (tangentFrontGoGo != null) {
+        if (tangentLeftGo != null) {
 			// The same physics lookup is used for front and side neighbours. VehiclePhysicsSimple
 			// is used only when the object is not a TrafficCar, which keeps other traffic cars out
 			// of the physics slot and in the TrafficCar branches below.
-			vehicleCollidersPhysics [0] = tangentFrontGoGo.GetComponent<VehiclePhysics> ();
+			vehicleCollidersPhysics [0] = tangentLeftGo.GetComponent<VehiclePhysics> ();
 			if ( (vehicleCollidersPhysics [0] == null) && (null == tangentCars [0])) {
-				vehicleCollidersPhysics [0] = tangentFrontGoGo.GetComponent<VehiclePhysicsSimple> ();
+				vehicleCollidersPhysics [0] = tangentLeftGo.GetComponent<VehiclePhysicsSimple> ();
 			}
         }
-        if( tangentRearGo != null) {
-			vehicleCollidersPhysics [1] = tangentRearGo.GetComponent<VehiclePhysics> ();
+        if( tangentRightGo != null) {
+			vehicleCollidersPhysics [1] = tangentRightGo.GetComponent<VehiclePhysics> ();
 			if ( (vehicleCollidersPhysics [1] == null) && (null == tangentCars [1])) {
-				vehicleCollidersPhysics [1] = tangentRearGo.GetComponent<VehiclePhysicsSimple> ();
+				vehicleCollidersPhysics [1] = tangentRightGo.GetComponent<VehiclePhysicsSimple> ();
 			}
 		}
 
@@ -530,7 +530,7 @@ public class TrafficCar : MonoBehaviour
 
 
         DALTETECVector3 followPos = (DALTETECVector3)transform.position;
-        DALTETECVector3 followTangent = (DALTETECVector3)(transform.forward * this.direction); ;
+        DALTETECVector3 followTangent = (DALTETECVector3)(transform.forward * this.direction);
         
         if (trackData.TrackBranch != null)
         {
