@@ -735,12 +735,12 @@ public class TrafficCar : MonoBehaviour
 
         explGo = Instantiate(explSource, transform.position, Quaternion.identity) as GameObject;
         explGo.transform.parent = transform;
-        var audio1 = explGo.AddComponent<AudioSource>();
-        audio1.clip = soundsManager.GetRandomExplosion();
-        audio1.minDistance = 0.0f;
-        audio1.maxDistance = 200.0f;
-        audio1.rolloffMode = AudioRolloffMode.Linear;
-        SoundsManager.Instance.PlaySource(audio1);
+        var explAudio = explGo.AddComponent<AudioSource>();
+        explAudio.clip = soundsManager.GetRandomExplosion();
+        explAudio.minDistance = 0.0f;
+        explAudio.maxDistance = 200.0f;
+        explAudio.rolloffMode = AudioRolloffMode.Linear;
+        SoundsManager.Instance.PlaySource(explAudio);
         Destroy(explGo, 4.0f);
 
         gameObject.GetComponent<VehicleRestore>().enabled = false;
