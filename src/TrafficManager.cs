@@ -97,8 +97,8 @@ public class TrafficManager : MonoBehaviour
         // Lanes cycle 0,1,2,3 for each spawn attempt, so traffic is spread evenly across both
         // directions. The counter still advances when the spawn fails later.
         int roadLane = laneCounter++ % 4;
-        var trackData = new TrafficCar.SpawnData();
-        trackData.roadLane = roadLane;
+        var spawnData = new TrafficCar.SpawnData();
+        spawnData.roadLane = roadLane;
         float direction = TrafficCar.GetDirectionFromLane(roadLane);
         if (direction >= 0.0f)
         {
@@ -107,20 +107,20 @@ public class TrafficManager : MonoBehaviour
             // forward traffic spawns 28–38 m ahead.
             if( Vector3.Dot( playerTrackData.gameObject.rigidbody.velocity, playerTrackData.TokenTangent) < 10.0f && 
                playerTrackData.TrackPosition > 250.0f ) {
-                trackData.trackPos = playerTrackData.TrackPosition + trackPosRangeMin * 0.95f;
+                spawnData.trackPos = playerTrackData.TrackPosition + trackPosRangeMin * 0.95f;
             }else{
-                trackData.trackPos = playerTrackData.TrackPosition + trackPosRangeMax*0.7f + UnityEngine.Random.Range(0.0f, 0.25f) * trackPosRangeMax;
+                spawnData.trackPos = playerTrackData.TrackPosition + trackPosRangeMax*0.7f + UnityEngine.Random.Range(0.0f, 0.25f) * trackPosRangeMax;
             }
         }
         else
         {
             // Oncoming cars always spawn at the far edge of the range, 40 m ahead with the
             // defaults.
-            trackData.trackPos = playerTrackData.TrackPosition + trackPosRangeMax;
+            spawnData.trackPos = playerTrackData.TrackPosition + trackPosRangeMax;
         }
 
-        trackData.trackBranch = FindBranch(trackData.trackPos);
-        if (trackData.trackBranch == null)
+        spawnData.trackBranch = FindBranch(spawnData.trackPos);
+        if (spawnData.trackBranch == null)
         {
             return;
         }
@@ -137,7 +137,7 @@ public class TrafficManager : MonoBehaviour
             // The car is moved 10 m down before activation. Spawn then sets the final position.
             car.gameObject.transform.position = car.gameObject.transform.position - Vector3.up * 10.0f;
             car.gameObject.SetActiveRecursively(true);
-            car.gameObject.BroadcastMessage("Spawn", trackData);
+            car.gameObject.BroadcastMessage("Spawn", spawnData);
             ++activeCarsCount;
             return;
         }
