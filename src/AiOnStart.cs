@@ -64,13 +64,13 @@ public class AiOnStart : MonoBehaviour
 
         float trackPosDif = gameManager.StartTrackPos + toStartOffset - trackData.TrackPosition;
 
-        DALTETECVector3 col_point = new DALTETECVector3();
-        DALTETECVector3 col_normal = new DALTETECVector3();
+        DALTETECVector3 trackPoint = new DALTETECVector3();
+        DALTETECVector3 trackTangent = new DALTETECVector3();
         // Steers toward a point 10 units ahead on the track at the lateral offset recorded at
         // level start, so the car keeps its lane.
-        RacingManager.Instance.track.EvaluateAt(trackData.TrackBranch, trackData.TrackPosition + 10, startTrasversal, trackData.branchesMask, ref col_point, ref col_normal);
+        RacingManager.Instance.track.EvaluateAt(trackData.TrackBranch, trackData.TrackPosition + 10, startTrasversal, trackData.branchesMask, ref trackPoint, ref trackTangent);
 
-        aiBase.targetPosition = (Vector3)col_point;
+        aiBase.targetPosition = (Vector3)trackPoint;
         // Target speed is the remaining distance plus 2, capped at 60 km/h in m/s; it keeps a
         // small pull as the gap nears zero.
         aiBase.targetSpeed = Mathf.Clamp(trackPosDif + 2f, 0f, 60f * VehicleUtils.ToMetersPerSecs);
