@@ -30,8 +30,7 @@ public class VehicleInputSignaler : MonoBehaviour
             vehiclePhysics = GetComponentInChildren<VehiclePhysics>();
             if(vehiclePhysics != null)
             {
-                GameObject vhGo = vehiclePhysics.gameObject;
-		        engine = vhGo.GetComponent<VehiclePhysics>().Engine;
+		        engine = vehiclePhysics.gameObject.GetComponent<VehiclePhysics>().Engine;
                 if(null != engine)
                 {
                     initialized = true;
