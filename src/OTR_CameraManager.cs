@@ -46,22 +46,22 @@ public class OTR_CameraManager : MonoBehaviour
 	}
 
 	void OnIdleCamera() {
-		camFsm.State = 1;
+		camFsm.State = (int)CamStates.race;
 	}
 	
 
 	void OnSlideShow() {
-		camFsm.State = 0;
+		camFsm.State = (int)CamStates.slideshow;
 	}
 	
 	void OnTimeout() {
-		camFsm.State = 4;
+		camFsm.State = (int)CamStates.endBad;
 	}
 	
 
 	
 	void OnFinished() {
-		camFsm.State = 3;
+		camFsm.State = (int)CamStates.endGood;
 	}
 	
 	void OnStartCamera(){
