@@ -240,9 +240,9 @@ public class AutoDriftController : MonoBehaviour
             {
                 // This runs once a frame, so the torque is scaled to the physics steps the frame
                 // covers.
-                rigidbody.AddTorque((angle - maxAngle) * strength * (Time.deltaTime / Time.fixedDeltaTime) * (Vector3)carUp);
+                rigidbody.AddTorque((angle - maxAngle) * strength * (Time.deltaTime / Time.fixedDeltaTime) * carUp);
                 // Damps angular velocity about that axis by 1-(1-0.9)^dt per frame.
-                rigidbody.AddTorque(-Vector3.Dot(rigidbody.angularVelocity, carUp) * (1f-DALTETECMath.Pow(1f-smoothing, Time.deltaTime)) * (Vector3)carUp, ForceMode.VelocityChange);
+                rigidbody.AddTorque(-Vector3.Dot(rigidbody.angularVelocity, carUp) * (1f-DALTETECMath.Pow(1f-smoothing, Time.deltaTime)) * carUp, ForceMode.VelocityChange);
             }
         }
     }
