@@ -64,7 +64,7 @@ public class TR3_WheelGraphics : MonoBehaviour {
             polylineGo=new GameObject(polyline.Mesh.name);
             polylineGo.transform.parent=LevelRoot.Instance.Root;
             
-            MeshFilter meshFilter=(MeshFilter)polylineGo.AddComponent<MeshFilter>();
+            MeshFilter meshFilter=polylineGo.AddComponent<MeshFilter>();
             meshFilter.sharedMesh=polyline.Mesh;
             
             Renderer renderer=polylineGo.AddComponent<MeshRenderer>();
@@ -80,7 +80,7 @@ public class TR3_WheelGraphics : MonoBehaviour {
             specialPolylineGo=new GameObject(specialPolyline.Mesh.name);
             specialPolylineGo.transform.parent=LevelRoot.Instance.Root;
             
-            MeshFilter meshFilter=(MeshFilter)specialPolylineGo.AddComponent<MeshFilter>();
+            MeshFilter meshFilter=specialPolylineGo.AddComponent<MeshFilter>();
             meshFilter.sharedMesh=specialPolyline.Mesh;
             
             Renderer renderer=specialPolylineGo.AddComponent<MeshRenderer>();
@@ -135,7 +135,7 @@ public class TR3_WheelGraphics : MonoBehaviour {
         polylineGo=new GameObject(polyline.Mesh.name);
         polylineGo.transform.parent=LevelRoot.Instance.Root;
         
-        MeshFilter meshFilter=(MeshFilter)polylineGo.AddComponent<MeshFilter>();
+        MeshFilter meshFilter=polylineGo.AddComponent<MeshFilter>();
         meshFilter.sharedMesh=polyline.Mesh;
         
         Renderer renderer=polylineGo.AddComponent<MeshRenderer>();
@@ -161,7 +161,7 @@ public class TR3_WheelGraphics : MonoBehaviour {
         specialPolylineGo=new GameObject(specialPolyline.Mesh.name);
         specialPolylineGo.transform.parent=LevelRoot.Instance.Root;
         
-        meshFilter=(MeshFilter)specialPolylineGo.AddComponent<MeshFilter>();
+        meshFilter=specialPolylineGo.AddComponent<MeshFilter>();
         meshFilter.sharedMesh=specialPolyline.Mesh;
         
         renderer=specialPolylineGo.AddComponent<MeshRenderer>();
@@ -178,8 +178,7 @@ public class TR3_WheelGraphics : MonoBehaviour {
             }
 
             particles[i] = Instantiate(particleSystems[idx]) as GameObject;
-            Transform particle = particles[i].transform;
-            particle.parent = transform;
+            particles[i].transform.parent = transform;
         }
     }
     
@@ -310,12 +309,12 @@ public class TR3_WheelGraphics : MonoBehaviour {
 				// value 1.
 				trasversalCondition = Mathf.Abs(vehicleTrackData.Trasversal) > 0.89f && i == 1 && vehiclePhysics.Speed > 5;
             }
-            bool move = ((int)wcp.TypeOfSurface) == i && (polylineActive || trasversalCondition);
+            bool emit = ((int)wcp.TypeOfSurface) == i && (polylineActive || trasversalCondition);
             // snow
-            if (i == 2 && wcp.TypeOfSurface == ContactData.SurfaceType.Snow && speed >= 2.0f) { move = true; }
+            if (i == 2 && wcp.TypeOfSurface == ContactData.SurfaceType.Snow && speed >= 2.0f) { emit = true; }
 
             ParticleSystem ps=particles[i].GetComponent<ParticleSystem>();
-            if (move) {
+            if (emit) {
                  
                 
                 if (!ps.isPlaying) {
