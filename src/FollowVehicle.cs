@@ -161,11 +161,11 @@ public class FollowVehicle : MonoBehaviour {
                 }
 
 		//Camera reference frame
-		DALTETECVector3 vehiclePosition0 = vehicle.GetWheelPositionPrecomputed((int) VehicleParameters.WheelPositionTuple.FRONT_LEFT);
-		DALTETECVector3 vehiclePosition2 = vehicle.GetWheelPositionPrecomputed((int) VehicleParameters.WheelPositionTuple.REAR_LEFT);
-		DALTETECVector3 vehiclePosition3 = vehicle.GetWheelPositionPrecomputed((int) VehicleParameters.WheelPositionTuple.REAR_RIGHT);
-		DALTETECVector3 forward0 = vehiclePosition0 - vehiclePosition2;
-		DALTETECVector3 forward = vehiclePosition3 - vehiclePosition2;
+		DALTETECVector3 frontLeftWheel = vehicle.GetWheelPositionPrecomputed((int) VehicleParameters.WheelPositionTuple.FRONT_LEFT);
+		DALTETECVector3 rearLeftWheel = vehicle.GetWheelPositionPrecomputed((int) VehicleParameters.WheelPositionTuple.REAR_LEFT);
+		DALTETECVector3 rearRightWheel = vehicle.GetWheelPositionPrecomputed((int) VehicleParameters.WheelPositionTuple.REAR_RIGHT);
+		DALTETECVector3 forward0 = frontLeftWheel - rearLeftWheel;
+		DALTETECVector3 forward = rearRightWheel - rearLeftWheel;
 		forward0.Normalize();
 		forward.Normalize();
 		// Despite its name, this is the right-side axis taken from the rear axle, with its
@@ -264,7 +264,7 @@ public class FollowVehicle : MonoBehaviour {
 		matrix.zAxis = forward_;
 		// The pivot is placed relative to the midpoint of the front-left and rear-right wheels,
 		// roughly the car's centre.
-		DALTETECVector3 cameraPosition = matrix.MultiplyVector(localPivotOffset) + 0.5F * (vehiclePosition0 + vehiclePosition3);
+		DALTETECVector3 cameraPosition = matrix.MultiplyVector(localPivotOffset) + 0.5F * (frontLeftWheel + rearRightWheel);
 		matrix.position = cameraPosition;
 		DALTETECQuaternion cameraRotation = matrix.rotation;
 
@@ -282,32 +282,32 @@ public class FollowVehicle : MonoBehaviour {
 
 		//Vehicle velocity
 		DALTETECVector3 velocity = vehicle.Velocity;
-		float diry = DALTETECVector3.Dot(velocity, left);
-		float dirz = DALTETECVector3.Dot(velocity, forward_);
+		float lateralSpeed = DALTETECVector3.Dot(velocity, left);
+		float forwardSpeed = DALTETECVector3.Dot(velocity, forward_);
 
 		//Angular target
-		float targetYawAngle = diry * this.yawMultiplier;
+		float targetYawAngle = lateralSpeed * this.yawMultiplier;
 		// Each follow rate is clamped to 1, so a large step cannot overshoot the target.
 		yawAngle += (targetYawAngle - yawAngle) * DALTETECMath.Min(1.0F, deltaTime * 2.5F);
-		float targetRollAngle = diry * this.rollMultiplier;
+		float targetRollAngle = lateralSpeed * this.rollMultiplier;
 		rollAngle += (targetRollAngle - rollAngle) * DALTETECMath.Min(1.0F, deltaTime * 8.0F);
 
 		//Offset increment by speed
-		float targetOffsetFactor = offsetBase + DALTETECMath.Abs(DALTETECMath.Min(dirz, offsetMaxSpeed)) * offsetMultiplier * 2.5F;
+		float targetOffsetFactor = offsetBase + DALTETECMath.Abs(DALTETECMath.Min(forwardSpeed, offsetMaxSpeed)) * offsetMultiplier * 2.5F;
 		offset += (targetOffsetFactor - offset) * DALTETECMath.Min(1.0F, deltaTime * 8.0F);
 
 		//Lateral offset
-		float targetLatOffset = -diry * latOffsetMult;
+		float targetLatOffset = -lateralSpeed * latOffsetMult;
 		latOffset += (targetLatOffset - latOffset) * DALTETECMath.Min(1.0F, deltaTime * 2.0F);
 
 		//Target vector
-		float f = offset - 1.0F;
-		DALTETECVector3 localTargetOffset = (DALTETECVector3) (DALTETECVector3.up * (DALTETECVector3.Dot(targetOffset, DALTETECVector3.up)*f));
+		float stretch = offset - 1.0F;
+		DALTETECVector3 localTargetOffset = DALTETECVector3.up * (DALTETECVector3.Dot(targetOffset, DALTETECVector3.up)*stretch);
 		localTargetOffset.IncrementBy(targetOffset);
 		DALTETECVector3 target = matrix * localTargetOffset;
 
 		//Source vector
-		DALTETECVector3 localSourceOffset = (DALTETECVector3) (DALTETECVector3.forward * (DALTETECVector3.Dot(sourceOffset, DALTETECVector3.forward)*f));
+		DALTETECVector3 localSourceOffset = DALTETECVector3.forward * (DALTETECVector3.Dot(sourceOffset, DALTETECVector3.forward)*stretch);
 		localSourceOffset.IncrementBy(sourceOffset);
 		localSourceOffset.x += latOffset;
 		DALTETECQuaternion cameraRotationYaw = DALTETECQuaternion.AngleAxis(yawAngle, DALTETECVector3.up) * cameraRotation;
@@ -338,7 +338,7 @@ public class FollowVehicle : MonoBehaviour {
 			// While boosting and not already shaking, a new 0.5 s shake is requested every frame,
 			// scaled by forward speed.
 			if (isUsingTurbo) {
-				float intensity = (dirz * 0.025F);
+				float intensity = (forwardSpeed * 0.025F);
 				if (intensity > 15.0F) {
 					noiseIntensity = 15.0F;
 				}
@@ -356,7 +356,7 @@ public class FollowVehicle : MonoBehaviour {
 		VehiclePhysics vp = vehicle.GetComponent<VehiclePhysics>();
 		// The field of view widens with forward speed. It is clamped to [45, 95] below and eased
 		// at rate 3 using the time manager's delta.
-		float desFOV = 44.0F + 0.71F * dirz;
+		float desFOV = 44.0F + 0.71F * forwardSpeed;
 		if (vp.EngineNitroPower > 0.0F) {
 			desFOV += 4;
 		}
