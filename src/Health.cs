@@ -45,15 +45,15 @@ public class Health: MonoBehaviour {
 	/// hit that kills it: 0.25 otherwise, 1.0 on the killing hit.
 	/// </summary>
 	public void ApplyDamageAndImpulse(float damage, Vector3 impulseDir){
-		bool b = dead;
+		bool wasDead = dead;
 		ApplyDamage(damage);
 		// L'impulso è piu' forte se il veicolo muore.
-		float k1 = 0.25f;
-		if(dead && !b){
-			k1 = 1.0f;
+		float impulseScale = 0.25f;
+		if(dead && !wasDead){
+			impulseScale = 1.0f;
 		}
-		transform.rigidbody.AddTorque(Vector3.Cross(-impulseDir, Vector3.up)*90000*k1);
-		transform.rigidbody.AddForce(impulseDir*damage*8000*k1, ForceMode.Impulse);
+		transform.rigidbody.AddTorque(Vector3.Cross(-impulseDir, Vector3.up)*90000*impulseScale);
+		transform.rigidbody.AddForce(impulseDir*damage*8000*impulseScale, ForceMode.Impulse);
 		
 	}
 	
@@ -61,9 +61,9 @@ public class Health: MonoBehaviour {
 	public void ApplyDamage(float damage, Vector3 impactForceSum){
 		// Death is detected by comparing before and after, so the upward kick fires once, on the
 		// transition to dead.
-		bool b = dead;
+		bool wasDead = dead;
 		ApplyDamage(damage);
-		if(dead && !b){
+		if(dead && !wasDead){
 			Vector3 p = new Vector3();
 			p.x = Random.Range(-deadForceX, deadForceX);
 			// Any x below half the range, negatives included, is snapped to the full edge with its
@@ -177,8 +177,7 @@ public class Health: MonoBehaviour {
 		// horizontal speed, while vertical speed is kept so it still falls.
 		if((dead) && (TimeManager.Instance.MasterSource.TotalTime - deadTime > 4)){
 				rb.angularVelocity *= 0.9f;
-				float checkYVelocity = rb.velocity.y;
-				rb.velocity = new Vector3(rb.velocity.x * 0.8f, checkYVelocity, rb.velocity.z* 0.8f);			
+				rb.velocity = new Vector3(rb.velocity.x * 0.8f, rb.velocity.y, rb.velocity.z* 0.8f);			
 		}
 	}
 }
