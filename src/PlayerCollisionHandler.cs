@@ -43,14 +43,14 @@ public class PlayerCollisionHandler: MonoBehaviour {
 		if(bTC){
 			
 			// Se sto sparando con forward vedere se sposto il veiocolo...
-			bool b = false;
+			bool oncoming = false;
 			// Extra push and damage apply only to an oncoming traffic car, whose forward vectors
 			// point apart.
 			if(Vector3.Dot(transform.forward, tc.gameObject.transform.forward) < 0){
-				b = true;
+				oncoming = true;
 			}
 			
-			if(b){
+			if(oncoming){
 				
 				float pushScaleCoeff = 1.4f;
 				
@@ -110,14 +110,14 @@ public class PlayerCollisionHandler: MonoBehaviour {
 				
 				
 				
-				bool			b1 = false;
+				bool			oncoming = false;
 			
 				// Restituisce <0 se i due forward sono discordi
 				if(Vector3.Dot(transform.forward, tc.gameObject.transform.forward) < 0){
-					b1 = true;
+					oncoming = true;
 				}
 				
-				if(b1){
+				if(oncoming){
 					LevelRoot.Instance.BroadcastMessage("OnPlayerHitWithDamage", vehicleCollisionHit.intensity, SendMessageOptions.DontRequireReceiver);
 				}
 			}
