@@ -106,7 +106,7 @@ public class TurboBoost : MonoBehaviour {
             float dt=ts.DeltaTime;
             if (Input.GetKey(KeyCode.X) && _turboValue>float.Epsilon) {
                 // consumeCoeff is units per second. At 1.0 a full meter lasts 100 s.
-                ConsumeTurbo(dt*(consumeCoeff), t);
+                ConsumeTurbo(dt*consumeCoeff, t);
             }
 			
             
@@ -150,8 +150,7 @@ public class TurboBoost : MonoBehaviour {
 					nearTimer = t;
 
 					// Each near miss adds 20, so five near misses fill an empty meter.
-					float boost = 20;
-					AddTurbo(boost);
+					AddTurbo(20);
                     soundsManager.SendMessage("PlayGeneralGameSound", TR3_SoundsManager.GeneralGameSounds.reckless_drive);
 
 					// The on-screen flyer is throttled to once per 2 s, while the sound plays on
