@@ -83,8 +83,7 @@ public class Explosion : MonoBehaviour
 			scaleFactor = 0.01f;
 		
 		//fade out alpha
-		float myalpha = 0.5f*(1-value);
-		SetAlpha (myalpha);
+		SetAlpha (0.5f*(1-value));
 		gameObject.transform.localScale= new Vector3(scaleFactor,scaleFactor,scaleFactor);
 		
 		if(TransformRef != null)
