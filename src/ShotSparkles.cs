@@ -10,9 +10,9 @@ public class ShotSparkles : MonoBehaviour
 	{
 		// Picks a random placement; an empty array would throw.
 		GameObject place = placements[UnityEngine.Random.Range(0,placements.Length)];
-		GameObject g = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(effectSource, place.transform.position, place.transform.rotation);
-		g.transform.parent = transform;
+		GameObject effect = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(effectSource, place.transform.position, place.transform.rotation);
+		effect.transform.parent = transform;
 		// Each spawned effect is parented to this object and removed after 4 seconds.
-		GameObject.Destroy(g, 4.0f);
+		GameObject.Destroy(effect, 4.0f);
 	}
 }
